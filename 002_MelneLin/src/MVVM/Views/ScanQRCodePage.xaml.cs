@@ -1,0 +1,51 @@
+using MelneLin.MVVM.ViewModels;
+using ZXing.Net.Maui;
+
+namespace MelneLin.MVVM.Views;
+
+public partial class ScanQRCodePage : ContentPage
+{
+    private ScanQRCodeViewModel _scanQRCodeViewModel;
+    private bool _scanned=false;
+
+    public ScanQRCodePage()
+    {
+        _scanQRCodeViewModel = new ScanQRCodeViewModel(Navigation);
+
+        NavigationPage.SetTitleIconImageSource(this, "icon.png");
+        InitializeComponent();
+        BindingContext = _scanQRCodeViewModel;
+    }
+
+    private void CameraBarcodeReaderView_BarcodesDetected(object sender, BarcodeDetectionEventArgs e)
+    {
+        var qrData = string.Empty;
+        // The flag is checked here but set only inside the queued main-thread action, so several
+        // detection events can pass this check before it is set and call GetInclinometer more than
+        // once.
+        if (_scanned) return;
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            qrData = e.Results[0].Value;
+            _scanQRCodeViewModel.GetInclinometer(qrData);
+            _scanned=true;
+            return;
+        });
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        // Clears the title icon set in the constructor when the page goes away.
+        NavigationPage.SetTitleIconImageSource(this, null);
+    }
+
+    /// <summary>
+    /// Returning true consumes the hardware back press, so the page is left only through the
+    /// title-bar cancel button.
+    /// </summary>
+    protected override bool OnBackButtonPressed()
+    {
+        return true;
+    }
+}
