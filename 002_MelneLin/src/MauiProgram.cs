@@ -112,7 +112,9 @@ public static class MauiProgram
         // This applies to every Button handler and clears the native foreground drawable.
         ButtonHandler.Mapper.AppendToMapping("NoRipple", (handler, view) =>
         {
+#if ANDROID
             handler.PlatformView.Foreground = null;
+#endif
         });
         return builder.Build();
 

@@ -9,7 +9,6 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Legends;
 using OxyPlot.Series;
-using MelneLin.Classes;
 using MelneLin.Helper;
 using MelneLin.MVVM.Models;
 using MelneLin.MVVM.Views;

@@ -263,9 +263,9 @@ namespace MelneLin.MVVM.ViewModels
                         {
                             NavigateToAnotherPage(
                             new SurveyPage(_fileName,
-                            IsFileCorrecteding: false,
-                            IsRunCorrectedSurvey: true,
-                            Is0Offset: correctedPopupPage.Is0Selected,
+                            showBookmark: false,
+                            showCorrectedMode: true,
+                            is0Corrected: correctedPopupPage.Is0Selected,
                             Convert.ToDouble(header.ClassId)),
                             _contentPage.Navigation);
                         }

@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
-using MelneLin.Resources.Language;
 using MelneLin.Helper;
 
 namespace MelneLin.MVVM.ViewModels;
@@ -97,7 +96,7 @@ public partial class UserViewModel : ObservableObject
     /// Expects at least three entries; a shorter array throws IndexOutOfRangeException, and a null
     /// ID or name entry throws on ToString.
     /// </summary>
-    public void EditUser(object[] parameters)
+    public void EditUser(params object[] parameters)
     {
         //Navigate to edit user page
         ConstantsHelpers.NavigateToAnotherPage(new EditUserPopupPage(_handle, parameters[PARAM_INDEX_SELECTED_ID].ToString(), parameters[PARAM_INDEX_SELECTED_NAME].ToString()), _handle);

@@ -1,7 +1,5 @@
 using CommunityToolkit.Maui.Core.Primitives;
-using MelneLin.PopupHelpers;
 using MelneLin.MVVM.ViewModels;
-using MelneLin.Services;
 using MelneLin.Services.Bluetooth;
 
 namespace MelneLin.MVVM.Views;

@@ -1,7 +1,5 @@
 using Microsoft.Maui.Controls;
 using MelneLin.Helper;
-using MelneLin.Helpers;
-using MelneLin.Interfaces;
 using MelneLin.MVVM.ViewModels;
 using System;
 using System.Threading;

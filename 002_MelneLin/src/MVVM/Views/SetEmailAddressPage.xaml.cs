@@ -1,5 +1,4 @@
 using MelneLin.Helper;
-using MelneLin.MVVM.Commands;
 using MelneLin.MVVM.Models;
 using MelneLin.MVVM.ViewModels;
 using MelneLin.Resources.String;

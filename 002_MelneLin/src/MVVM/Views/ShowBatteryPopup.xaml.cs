@@ -32,7 +32,7 @@ public partial class ShowBatteryPopup : Popup
         // Runs on every close, including a light dismiss, so the survey screen opens however the
         // popup goes away. The file is reloaded from storage with the survey not started, not
         // completed and at radial position 0.
-        ConstantsHelpers.NavigateToAnotherPage(new SurveyPage(_fileName, loadFromFile: true, surveyStart: false, surveyCompleted: false, radialPosition: 0), _contentPage.Navigation);
+        ConstantsHelpers.NavigateToAnotherPage(new SurveyPage(_fileName, showBookmark: true, showCorrectedMode: false, is0Corrected: false, correctionDepth: 0), _contentPage.Navigation);
     }
 
     private void Button_Clicked(object sender, EventArgs e)

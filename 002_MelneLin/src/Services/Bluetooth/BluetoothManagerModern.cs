@@ -465,6 +465,7 @@ public class BluetoothManagerModern : IBluetoothManager
 }
 public class BluetoothPermissions : Microsoft.Maui.ApplicationModel.Permissions.BasePlatformPermission
 {
+#if ANDROID
     /// <summary>
     /// Scan and fine location are asked for together with connect so that a single prompt covers
     /// both discovery and connecting.
@@ -476,4 +477,5 @@ public class BluetoothPermissions : Microsoft.Maui.ApplicationModel.Permissions.
             ("android.permission.BLUETOOTH_SCAN",     true),
             ("android.permission.ACCESS_FINE_LOCATION", true)
         };
+#endif
 }

@@ -1,0 +1,141 @@
+using System.Reflection;
+using CommunityToolkit.Maui.Views;
+using StandIn;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelneLin.Tests;
+
+/// <summary>
+/// Test helpers: the app started on the phone stand-in as Android starts it, in a fresh process
+/// of its own (new data folders, the phone's defaults, the app's static state as a new process has
+/// it), and the user's taps and typing on what the phone shows.
+/// </summary>
+public static class PhoneApp
+{
+    /// <summary>
+    /// Starts the app through MainApplication and MainActivity. <paramref name="beforeLaunch"/> sets up
+    /// the phone (settings, Preferences) first; by default this waits for BasePage.
+    /// </summary>
+    public static async Task StartAsync(Action? beforeLaunch = null, bool waitForBasePage = true)
+    {
+        Phone.Stop();
+        Phone.Reset();
+        PhoneLog.Clear();
+        var root = Directory.CreateTempSubdirectory("melnelin-test-").FullName;
+        PhoneSettings.DownloadsFolder = Path.Combine(root, "Download");
+        PhoneSettings.AppDataFolder = Path.Combine(root, "data");
+        Phone.Boot();
+        beforeLaunch?.Invoke();
+        await RestartAsync(waitForBasePage);
+    }
+
+    /// <summary>Starts the app again in a new process, on the same phone and its files.</summary>
+    public static async Task RestartAsync(bool waitForBasePage = true)
+    {
+        Phone.Stop();
+        var initialized = ClearStatics();
+        Phone.Launch<MainApplication, MainActivity>();
+        foreach (var type in initialized)
+            type.TypeInitializer!.Invoke(null, null);
+        if (waitForBasePage)
+            await Phone.WaitForPage<MVVM.Views.BasePage>(TimeSpan.FromSeconds(20));
+    }
+
+    static bool s_launched;
+
+    /// <summary>
+    /// A new process starts with the app's statics unset: after the first launch each is cleared
+    /// here (App's last: touching a type may run its initializer, and some read App.Services), and
+    /// the static initializers run again once the new app exists.
+    /// </summary>
+    static List<Type> ClearStatics()
+    {
+        var initialized = new List<Type>();
+        if (!s_launched)
+        {
+            s_launched = true;
+            return initialized;
+        }
+        foreach (var type in typeof(MainApplication).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).OrderBy(t => t == typeof(App)))
+        {
+            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            if (type.TypeInitializer != null)
+                initialized.Add(type);
+        }
+        return initialized;
+    }
+
+    public static T Ui<T>(Func<T> func) => UiThread.Run(func);
+    public static void Ui(Action action) => UiThread.Run(action);
+
+    /// <summary>Waits until the condition holds, checking on the UI thread.</summary>
+    public static async Task Until(Func<bool> condition, string what, int seconds = 15)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!Ui(condition))
+        {
+            if (DateTime.UtcNow > end)
+                throw new TimeoutException("Still waiting for " + what + "; log:\n" + string.Join("\n", PhoneLog.Entries.TakeLast(15)));
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>The popups open over the page, newest first.</summary>
+    public static IEnumerable<Popup> Popups => PopupExtensions.OpenPopups.Reverse();
+
+    /// <summary>What the user sees: the newest popup if one is open, else the page and its title bar.</summary>
+    public static IEnumerable<Element> Screen()
+    {
+        if (Popups.FirstOrDefault() is { Content: { } content })
+            return Descendants(content);
+        var page = Phone.CurrentPage!;
+        var titleView = NavigationPage.GetTitleView(page);
+        return Descendants(page).Concat(titleView == null ? [] : Descendants(titleView));
+    }
+
+    static IEnumerable<Element> Descendants(Element root)
+    {
+        yield return root;
+        foreach (var child in ((IVisualTreeElement)root).GetVisualChildren().OfType<Element>())
+            foreach (var element in Descendants(child))
+                yield return element;
+    }
+
+    public static T Find<T>(Func<T, bool>? match = null) where T : Element =>
+        Ui(() => Screen().OfType<T>().First(e => match?.Invoke(e) ?? true));
+
+    /// <summary>
+    /// The user taps what shows <paramref name="text"/>: a button with that text, or a view whose tap
+    /// gesture carries it as its parameter or that is (or holds) a label with that text.
+    /// </summary>
+    public static void Tap(string text) => Ui(() =>
+    {
+        foreach (var element in Screen())
+        {
+            if (element is Button button && button.Text == text)
+            {
+                button.SendClicked();
+                return;
+            }
+            if (element is View view && TapGesture(view) is { } tap &&
+                (Equals(tap.CommandParameter, text) || (view is Label l ? l.Text == text : Descendants(view).OfType<Label>().Any(l => l.Text == text))))
+            {
+                Tap(view, tap);
+                return;
+            }
+        }
+        throw new InvalidOperationException($"Nothing showing \"{text}\" on {Phone.CurrentPage?.GetType().Name}");
+    });
+
+    static TapGestureRecognizer? TapGesture(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+
+    static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
+    static void Tap(View view, TapGestureRecognizer tap) => SendTapped.Invoke(tap, [view, null]);
+
+    /// <summary>The user types into the entry.</summary>
+    public static void Type(Entry entry, string text) => Ui(() => entry.Text = text);
+}
