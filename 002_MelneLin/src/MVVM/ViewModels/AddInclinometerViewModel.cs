@@ -241,8 +241,8 @@ public partial class AddInclinometerViewModel : ObservableObject
 
     /// <summary>
     /// Every colour is reset first. Checks stop at the first failure, which turns its label and
-    /// text red and shows its message. The depths must line up with the interval, which also keeps
-    /// the file's row count what DuxValidator expects (bottom / top rows at least).
+    /// text red and shows its message. A survey has a row per interval from top to bottom, and
+    /// DuxValidator expects bottom / top rows, so the top depth must equal the interval.
     /// </summary>
     private bool ValidateControls(out double a0, out double interval, out double topDepth, out double bottomDepth)
     {
@@ -267,7 +267,7 @@ public partial class AddInclinometerViewModel : ObservableObject
         if (string.IsNullOrWhiteSpace(Inclinometer) || !Regex.IsMatch(Inclinometer.Trim(), NamePattern))
         {
             InclinometerLabelColor = InclinometerTextColor = ConstantsHelpers.redColor;
-            ConstantsHelpers.ShowToastMessage(AppResources.name_validation);
+            ConstantsHelpers.ShowToastMessage(AppResources.invalid_inclinometer);
             return false;
         }
 
@@ -295,7 +295,7 @@ public partial class AddInclinometerViewModel : ObservableObject
         if (!TryParseNumber(Interval, out interval) || interval <= 0)
         {
             IntervalLabelColor = IntervalTextColor = ConstantsHelpers.redColor;
-            ConstantsHelpers.ShowToastMessage(english ? AppResources.interval_validation_eng : AppResources.Interval_validation);
+            ConstantsHelpers.ShowToastMessage(AppResources.IntervalValidation);
             return false;
         }
 
@@ -306,6 +306,14 @@ public partial class AddInclinometerViewModel : ObservableObject
             return false;
         }
 
+        // Steps of 0.5 m or 2 ft add up without rounding, so the survey's depths reach the bottom.
+        if (!IsMultipleOf(interval, english ? 2 : 0.5))
+        {
+            IntervalLabelColor = IntervalTextColor = ConstantsHelpers.redColor;
+            ConstantsHelpers.ShowToastMessage(english ? AppResources.interval_validation_eng : AppResources.Interval_validation);
+            return false;
+        }
+
         if (!TryParseNumber(TopDepth, out topDepth))
         {
             TopDepthLabelColor = TopDepthTextColor = ConstantsHelpers.redColor;
@@ -313,7 +321,7 @@ public partial class AddInclinometerViewModel : ObservableObject
             return false;
         }
 
-        if (topDepth <= 0 || !IsMultipleOf(topDepth, interval))
+        if (topDepth != interval)
         {
             TopDepthLabelColor = TopDepthTextColor = ConstantsHelpers.redColor;
             ConstantsHelpers.ShowToastMessage(english ? AppResources.top_depth_validation_feet : AppResources.top_depth_validation_meter);

@@ -80,9 +80,9 @@ namespace MelneLin.MVVM.ViewModels
         private async Task OnButtonClicked(string duxFilename)
         {
             DataHandling dataHandling = new DataHandling();
-            // Takes the first file in the data folder whose path contains the name. First throws
-            // InvalidOperationException if no path matches.
-            var cuurentFilepath = Directory.GetFiles(dataHandling.GetInclinometerDataFolder()).Where(x => x.Contains(duxFilename)).First();
+            // Takes the file in the data folder named after the entry. First throws
+            // InvalidOperationException if there is none.
+            var cuurentFilepath = Directory.GetFiles(dataHandling.GetInclinometerDataFolder()).Where(x => Path.GetFileName(x) == duxFilename + ".dux").First();
 
             // Any validator message blocks both plotting and surveying. The messages are shown one
             // per line.

@@ -57,6 +57,8 @@ namespace MelneLin.MVVM.ViewModels
             if (imageName == "") { _popupPage.Close(); }
             else if (imageName == AppResources.user)
                 ConstantsHelpers.NavigateToAnotherPage(new UserPage(_duxFile), _contentPage.Navigation);
+            else if (imageName == AppResources.scan)
+                ConstantsHelpers.NavigateToAnotherPage(new ScanQRCodePage(), _contentPage.Navigation);
             else if (imageName == AppResources.bluetooth_connection ||
                 imageName == AppResources.bluetooth_disconnect)
                 ConnectBluetooth();

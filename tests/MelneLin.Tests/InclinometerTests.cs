@@ -1,0 +1,205 @@
+using System.Reflection;
+using MelneLin.Helper;
+using MelneLin.MVVM.Views;
+using MelneLin.Resources.String;
+using StandIn;
+using ZXing.Net.Maui.Controls;
+using static MelneLin.Tests.PhoneApp;
+
+namespace MelneLin.Tests;
+
+/// <summary>Issue 7: the inclinometer list, the add/edit form and adding by QR code.</summary>
+public class InclinometerTests
+{
+    const string Installation = "Installation,North,I1,Borehole,45,0.5,1.5,0.5,,,,,,,Metres,mm";
+    const string Survey = "Survey,2026-01-01 10:00:00,2,3,,45,0.5,1.5,0.5,Metres,mm,3,,2026-01-01 10:05:00,0\n0.5,10,-10,20,-20\n1,11,-11,21,-21\n1.5,12,-12,22,-22";
+
+    [Fact]
+    public async Task Adding_through_the_form_saves_a_file_the_validator_accepts_and_lists_it()
+    {
+        await StartAsync();
+        Tap(AppResources.survey);
+        await Phone.WaitForPage<InclinometerListPage>();
+        Tap("new_dark");
+        await Phone.WaitForPage<AddInclinometerPage>();
+
+        Fill("North", "I1", "45", "0.5", "0.5", "3");
+        Assert.Equal([AppResources.mm, AppResources.meters], [Form()[4].Text, Form()[5].Text]);
+        TapView(Form()[4]);
+        Assert.Equal(AppResources.digi_metric, Ui(() => Form()[4].Text));
+        Tap("ic_action_done_dark");
+
+        await Phone.WaitForPage<InclinometerListPage>();
+        await Until(() => ListButtons().Any(b => b.Text == "North-I1"), "North-I1 in the list");
+        Assert.Empty(DuxValidator.Validate(DataFile("North-I1")));
+    }
+
+    [Fact]
+    public async Task Done_refuses_each_bad_field_in_red_with_its_message_and_back_asks_first()
+    {
+        await StartAsync(() => Write("North-I1", Installation));
+        Tap(AppResources.survey);
+        await Phone.WaitForPage<InclinometerListPage>();
+        Tap("new_dark");
+        var page = await Phone.WaitForPage<AddInclinometerPage>();
+
+        // A metric interval off the 0.5 m steps, a top depth other than the interval (a survey's
+        // rows would not be the bottom / top rows DuxValidator counts), then a name already taken.
+        Fill("North", "I1", "45", "0.7", "0.5", "3");
+        await Refused(AppResources.Interval_validation, AppResources.interval, 6);
+        Fill("North", "I1", "45", "0.5", "1", "3");
+        await Refused(AppResources.top_depth_validation_meter, AppResources.top_depth, 7);
+        Assert.Equal(Colors.Black, Ui(() => Form()[6].TextColor));
+        Type(Form()[7], "0.5");
+        await Refused(AppResources.inclinometer_already_exists, AppResources.inclinometer, 1);
+
+        Ui(() => page.SendBackButtonPressed());
+        await PhoneLog.WaitFor("alert", AppResources.backing_out);
+        await Phone.WaitForPage<InclinometerListPage>();
+        Assert.Equal(Installation, File.ReadAllText(DataFile("North-I1")).Trim());
+    }
+
+    [Fact]
+    public async Task Tapping_a_rejected_file_shows_its_messages_in_one_alert()
+    {
+        await StartAsync(() =>
+        {
+            Write("Bad-I1", Installation);
+            Write("Bad-I10", "Installation,Bad,I10,,400,0.5,3,0.5,,,,,,,Yards,cm");
+        });
+        Tap(AppResources.survey);
+        await Phone.WaitForPage<InclinometerListPage>();
+
+        Ui(() => ListButtons().Single(b => b.Text == "Bad-I10").SendClicked());
+        var messages = DuxValidator.Validate(DataFile("Bad-I10"));
+        Assert.True(messages.Count > 1);
+        await PhoneLog.WaitFor("alert", string.Join(Environment.NewLine, messages));
+
+        // Bad-I10 also contains "Bad-I1": the valid one is checked itself and goes on to the survey.
+        Ui(() => ListButtons().Single(b => b.Text == "Bad-I1").SendClicked());
+        await PhoneLog.WaitFor("toast", AppResources.communication_error);
+        Assert.Single(PhoneLog.OfKind("alert"));
+    }
+
+    [Fact]
+    public async Task A_long_press_edits_and_renames_an_inclinometer_but_refuses_a_bookmarked_one()
+    {
+        await StartAsync(() =>
+        {
+            Write("North-I1", Installation + "\n" + Survey);
+            Write("South-I2", Installation.Replace("North,I1", "South,I2"));
+            File.WriteAllText(Path.Combine(PhoneSettings.DownloadsFolder, "MelneLin", "Bookmarks", "South-I2.dux"), "");
+        });
+        Tap(AppResources.survey);
+        await Phone.WaitForPage<InclinometerListPage>();
+
+        await LongPress("South-I2");
+        await PhoneLog.WaitFor("alert", string.Format(AppResources.survey_bookmark_clear, "South-I2"));
+        Assert.IsType<InclinometerListPage>(Phone.CurrentPage);
+
+        await LongPress("North-I1");
+        await Phone.WaitForPage<AddInclinometerPage>();
+        await Until(() => Form()[0].Text == "North", "the form filled in");
+        Assert.Equal(["North", "I1", "Borehole", "45", AppResources.mm, AppResources.meters, "0.5", "0.5", "1.5"], Ui(() => Form().Select(e => e.Text)));
+        Assert.Equal(AppResources.metric, Ui(() => Find<Picker>().SelectedItem));
+        Type(Form()[1], "I3");
+        Tap("ic_action_done_dark");
+
+        await Phone.WaitForPage<InclinometerListPage>();
+        await Until(() => ListButtons().Select(b => b.Text).SequenceEqual(["North-I3", "South-I2"]), "North-I3 in place of North-I1");
+        Assert.False(File.Exists(DataFile("North-I1")));
+        Assert.Equal(Installation.Replace("I1", "I3") + "\n" + Survey, File.ReadAllText(DataFile("North-I3")).ReplaceLineEndings("\n").Trim());
+        Assert.Empty(DuxValidator.Validate(DataFile("North-I3")));
+    }
+
+    [Fact]
+    public async Task A_scanned_code_creates_the_inclinometer_or_opens_the_existing_one_and_goes_to_its_survey_and_a_short_code_is_refused()
+    {
+        await StartAsync();
+
+        await Scan("Installation,Quarry,Q7");
+        await PhoneLog.WaitFor("alert", AppResources.invalid_qr_code);
+        await Phone.WaitForPage<BasePage>();
+
+        const string code = "Installation,Quarry,Q7,East wall,90,0.5,5,0.5,,,,,,,Metres,mm";
+        await Scan(code);
+        await Phone.WaitForPage<SurveyPage>();
+        await Until(() => Screen().OfType<Button>().Any(b => b.Text == AppResources.start_0_pass), "the survey of Quarry-Q7");
+        Assert.Equal(code, File.ReadAllText(DataFile("Quarry-Q7")).Trim());
+        Assert.Empty(DuxValidator.Validate(DataFile("Quarry-Q7")));
+
+        // The same inclinometer scanned again opens its survey and leaves its file as it was.
+        await Scan(code.Replace("East wall", "West wall"));
+        await Phone.WaitForPage<SurveyPage>();
+        await Until(() => Screen().OfType<Button>().Any(b => b.Text == AppResources.start_0_pass), "the survey of Quarry-Q7");
+        Assert.Equal(code, File.ReadAllText(DataFile("Quarry-Q7")).Trim());
+    }
+
+    /// <summary>The form's entries: site, inclinometer, description, A0, display unit, depth unit, interval, top, bottom.</summary>
+    static List<Entry> Form() => Ui(() => Screen().OfType<Entry>().ToList());
+
+    static void Fill(string site, string inclinometer, string a0, string interval, string top, string bottom)
+    {
+        var form = Form();
+        Type(form[0], site);
+        Type(form[1], inclinometer);
+        Type(form[3], a0);
+        Ui(() => Find<Picker>().SelectedIndex = 0);
+        Type(form[6], interval);
+        Type(form[7], top);
+        Type(form[8], bottom);
+    }
+
+    /// <summary>Done shows the message, turns the field's label and entry red, and saves nothing.</summary>
+    static async Task Refused(string message, string label, int entry)
+    {
+        PhoneLog.Clear();
+        Tap("ic_action_done_dark");
+        await PhoneLog.WaitFor("toast", message);
+        Assert.Equal(Colors.Red, Ui(() => Find<Label>(l => l.Text == label).TextColor));
+        Assert.Equal(Colors.Red, Ui(() => Form()[entry].TextColor));
+        Assert.IsType<AddInclinometerPage>(Phone.CurrentPage);
+    }
+
+    /// <summary>The list's entries, each made from the CollectionView's template as a screen draws it.</summary>
+    static List<Button> ListButtons() => Ui(() => Screen().OfType<CollectionView>()
+        .SelectMany(list => (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item =>
+        {
+            var view = (Layout)list.ItemTemplate.CreateContent();
+            view.BindingContext = item;
+            return view.Children.OfType<Button>().Single();
+        })).ToList());
+
+    /// <summary>Holds the entry down until its page's one-second timer has fired.</summary>
+    static async Task LongPress(string name)
+    {
+        var button = ListButtons().Single(b => b.Text == name);
+        var count = PhoneLog.Entries.Count;
+        Ui(() => button.SendPressed());
+        await Until(() => PhoneLog.Entries.Skip(count).Any(e => e.Kind is "alert" or "page"), "the long press");
+        Ui(() => button.SendReleased());
+    }
+
+    static void TapView(View view) => Ui(() => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
+        .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().First(), [view, null]));
+
+    /// <summary>Options, scan, and the camera sees the code as a QR picture.</summary>
+    static async Task Scan(string text)
+    {
+        Tap("ic_action_overflow_dark");
+        await Until(() => Popups.Any(), "the options");
+        Tap(AppResources.scan);
+        await Phone.WaitForPage<ScanQRCodePage>();
+        var picture = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
+        Assert.True(await Find<CameraBarcodeReaderView>().SeeAsync(picture.Pixels, picture.Width, picture.Height));
+    }
+
+    static string DataFile(string name) => Path.Combine(PhoneSettings.DownloadsFolder, "MelneLin", "Inclinometers", name + ".dux");
+
+    static void Write(string name, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(DataFile(name))!);
+        Directory.CreateDirectory(Path.Combine(PhoneSettings.DownloadsFolder, "MelneLin", "Bookmarks"));
+        File.WriteAllText(DataFile(name), text + "\n");
+    }
+}
