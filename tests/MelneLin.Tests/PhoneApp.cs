@@ -138,4 +138,24 @@ public static class PhoneApp
 
     /// <summary>The user types into the entry.</summary>
     public static void Type(Entry entry, string text) => Ui(() => entry.Text = text);
+
+    /// <summary>
+    /// The user taps the button showing <paramref name="text"/> in a list: a screen draws each
+    /// CollectionView item from its template, so the item is made here the same way.
+    /// </summary>
+    public static void TapListItem(string text) => Ui(() =>
+    {
+        foreach (var list in Screen().OfType<CollectionView>())
+            foreach (var item in list.ItemsSource ?? Array.Empty<object>())
+            {
+                var view = (View)list.ItemTemplate.CreateContent();
+                view.BindingContext = item;
+                if (Descendants(view).OfType<Button>().FirstOrDefault(b => b.Text == text) is { } button)
+                {
+                    button.SendClicked();
+                    return;
+                }
+            }
+        throw new InvalidOperationException($"No list item \"{text}\" on {Phone.CurrentPage?.GetType().Name}");
+    });
 }

@@ -63,18 +63,18 @@ namespace MelneLin.MVVM.ViewModels
         {
             try
             {
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
-                    GetInclinometerDetails();
+                    await GetInclinometerDetails();
                 });
 
                 await Task.Run(() =>
                 {
                     GetData();
                 });
-                // GetInclinometerDetails and GetData are async void, so each awaited Task.Run
-                // returns as soon as the loader reaches its first await. This pause is what gives
-                // _inclinometerModel and _viewDatas time to fill before they are read below.
+                // The unit is loaded before GetData converts the readings. GetData is async void,
+                // so its awaited Task.Run returns as soon as the loader reaches its first await.
+                // This pause is what gives _viewDatas time to fill before it is read below.
                 await Task.Delay(500);
                 Color colorWhite = Colors.White;
                 Color colorBlack = Colors.Black;
@@ -297,7 +297,7 @@ namespace MelneLin.MVVM.ViewModels
             };
         }
 
-        private async void GetInclinometerDetails()
+        private async Task GetInclinometerDetails()
         {
             try
             {

@@ -33,6 +33,8 @@ public partial class PlotChangeIntialPage : ContentPage
         try
         {
             await _plotChangeIntialViewModel.InitializeAsync(_cts.Token);
+            // The PlotData command sends the user back when there are too few readings.
+            await _plotChangeIntialViewModel.PlotDataCommand.ExecuteAsync(null);
         }
         catch (OperationCanceledException)
         {

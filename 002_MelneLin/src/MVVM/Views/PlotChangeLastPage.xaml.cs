@@ -26,6 +26,8 @@ public partial class PlotChangeLastPage : ContentPage
         try
         {
             await _plotChangeLastViewModel.InitializeAsync(_cts.Token);
+            // The PlotData command sends the user back when there are too few readings.
+            await _plotChangeLastViewModel.PlotDataCommand.ExecuteAsync(null);
         }
         catch (OperationCanceledException)
         {

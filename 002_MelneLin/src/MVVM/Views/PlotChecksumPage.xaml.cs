@@ -32,6 +32,8 @@ namespace MelneLin.MVVM.Views
             try
             {
                 await _plotChecksumViewModel.InitializeAsync(_cts.Token);
+                // The PlotData command sends the user back when there are too few readings.
+                await _plotChecksumViewModel.PlotDataCommand.ExecuteAsync(null);
             }
             catch (OperationCanceledException)
             {

@@ -30,6 +30,8 @@ public partial class PlotProfileDataPage : ContentPage
             try
             {
                 await _plotProfileDataViewModel.InitializeAsync(_cts.Token);
+                // The PlotData command sends the user back when there are too few readings.
+                await _plotProfileDataViewModel.PlotDataCommand.ExecuteAsync(null);
             }
             catch (OperationCanceledException)
             {
