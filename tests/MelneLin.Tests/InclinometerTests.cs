@@ -1,4 +1,3 @@
-using System.Reflection;
 using MelneLin.Helper;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
@@ -70,13 +69,13 @@ public class InclinometerTests
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
 
-        Ui(() => ListButtons().Single(b => b.Text == "Bad-I10").SendClicked());
+        TapListItem("Bad-I10");
         var messages = DuxValidator.Validate(DataFile("Bad-I10"));
         Assert.True(messages.Count > 1);
         await PhoneLog.WaitFor("alert", string.Join(Environment.NewLine, messages));
 
         // Bad-I10 also contains "Bad-I1": the valid one is checked itself and goes on to the survey.
-        Ui(() => ListButtons().Single(b => b.Text == "Bad-I1").SendClicked());
+        TapListItem("Bad-I1");
         await PhoneLog.WaitFor("toast", AppResources.communication_error);
         Assert.Single(PhoneLog.OfKind("alert"));
     }
@@ -162,14 +161,6 @@ public class InclinometerTests
     }
 
     /// <summary>The list's entries, each made from the CollectionView's template as a screen draws it.</summary>
-    static List<Button> ListButtons() => Ui(() => Screen().OfType<CollectionView>()
-        .SelectMany(list => (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item =>
-        {
-            var view = (Layout)list.ItemTemplate.CreateContent();
-            view.BindingContext = item;
-            return view.Children.OfType<Button>().Single();
-        })).ToList());
-
     /// <summary>Holds the entry down until its page's one-second timer has fired.</summary>
     static async Task LongPress(string name)
     {
@@ -179,9 +170,6 @@ public class InclinometerTests
         await Until(() => PhoneLog.Entries.Skip(count).Any(e => e.Kind is "alert" or "page"), "the long press");
         Ui(() => button.SendReleased());
     }
-
-    static void TapView(View view) => Ui(() => typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
-        .Invoke(view.GestureRecognizers.OfType<TapGestureRecognizer>().First(), [view, null]));
 
     /// <summary>Options, scan, and the camera sees the code as a QR picture.</summary>
     static async Task Scan(string text)

@@ -140,22 +140,20 @@ public static class PhoneApp
     public static void Type(Entry entry, string text) => Ui(() => entry.Text = text);
 
     /// <summary>
-    /// The user taps the button showing <paramref name="text"/> in a list: a screen draws each
-    /// CollectionView item from its template, so the item is made here the same way.
+    /// The buttons of the lists on screen: a screen draws each CollectionView item from its
+    /// template, so each item is made here the same way.
     /// </summary>
-    public static void TapListItem(string text) => Ui(() =>
-    {
-        foreach (var list in Screen().OfType<CollectionView>())
-            foreach (var item in list.ItemsSource ?? Array.Empty<object>())
-            {
-                var view = (View)list.ItemTemplate.CreateContent();
-                view.BindingContext = item;
-                if (Descendants(view).OfType<Button>().FirstOrDefault(b => b.Text == text) is { } button)
-                {
-                    button.SendClicked();
-                    return;
-                }
-            }
-        throw new InvalidOperationException($"No list item \"{text}\" on {Phone.CurrentPage?.GetType().Name}");
-    });
+    public static List<Button> ListButtons() => Ui(() => Screen().OfType<CollectionView>()
+        .SelectMany(list => (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item =>
+        {
+            var view = (View)list.ItemTemplate.CreateContent();
+            view.BindingContext = item;
+            return Descendants(view).OfType<Button>().Single();
+        })).ToList());
+
+    /// <summary>The user taps the list item showing <paramref name="text"/>.</summary>
+    public static void TapListItem(string text) => Ui(() => ListButtons().First(b => b.Text == text).SendClicked());
+
+    /// <summary>The user taps the view (its tap gesture).</summary>
+    public static void TapView(View view) => Ui(() => Tap(view, TapGesture(view)!));
 }
