@@ -37,7 +37,7 @@ public static class PhoneApp
         var initialized = ClearStatics();
         Phone.Launch<MainApplication, MainActivity>();
         foreach (var type in initialized)
-            type.TypeInitializer!.Invoke(null, null);
+            RunInitializer(type);
         if (waitForBasePage)
             await Phone.WaitForPage<MVVM.Views.BasePage>(TimeSpan.FromSeconds(20));
     }
@@ -138,4 +138,14 @@ public static class PhoneApp
 
     /// <summary>The user types into the entry.</summary>
     public static void Type(Entry entry, string text) => Ui(() => entry.Text = text);
+
+    /// <summary>Runs a type's static initializer again: reflection's Invoke does nothing once the type is initialized.</summary>
+    static void RunInitializer(Type type)
+    {
+        var method = new System.Reflection.Emit.DynamicMethod("cctor", null, null, type.Module, skipVisibility: true);
+        var il = method.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer!);
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        method.Invoke(null, null);
+    }
 }

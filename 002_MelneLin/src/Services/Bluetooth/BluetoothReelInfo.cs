@@ -13,7 +13,7 @@ namespace MelneLin.Services.Bluetooth;
 /// </summary>
 public static class BluetoothReelInfo
 {
-    private static readonly IBluetoothManager? _bluetoothManager;
+    private static IBluetoothManager? _bluetoothManager;
 
     // Properties to hold parsed values
     public static string? System { get; private set; }
