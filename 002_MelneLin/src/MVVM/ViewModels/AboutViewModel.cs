@@ -59,7 +59,7 @@ public partial class AboutViewModel : ObservableObject
         if (_bluetoothManager != null && !_bluetoothManager.IsConnected)
         {
             ConstantsHelpers.ShowMessageAlert(AppResources.probe + " " + AppResources.disconnected, AppResources.ok, AppResources.Failed_to_communicate);
-            ConstantsHelpers.NavigateToAnotherPage(new BasePage(), _contentPage.Navigation);
+            ConstantsHelpers.NavigateToAnotherPage(new BasePage(), Application.Current.MainPage.Navigation);
             // Returning here skips SystemDetails, so the bound fields keep their null defaults
             // rather than empty strings.
             return;

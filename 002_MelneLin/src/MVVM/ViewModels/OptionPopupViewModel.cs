@@ -185,7 +185,7 @@ namespace MelneLin.MVVM.ViewModels
                     return string.Format(AppResources.reel_v, value.ToString("0.0",CultureInfo.InvariantCulture));
                 }
                 else
-                    return string.Format(AppResources.probe_disconnected + ":", AppResources.Failed_to_communicate);
+                    return string.Format(AppResources.probe_disconnected + ": {0}", AppResources.Failed_to_communicate);
             }
             catch
             {

@@ -84,7 +84,7 @@ namespace MelneLin.MVVM.ViewModels
             if ((_bluetoothManager == null) || (!_bluetoothManager.IsConnected))
             {
                 ConstantsHelpers.ShowMessageAlert("Probe disconnected:", AppResources.ok, "failed to communicate.");
-                ConstantsHelpers.NavigateToAnotherPage(new BasePage(), _contentPage.Navigation);
+                ConstantsHelpers.NavigateToAnotherPage(new BasePage(), Application.Current.MainPage.Navigation);
                 return;
             }
         }
