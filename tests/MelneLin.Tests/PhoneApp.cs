@@ -37,7 +37,7 @@ public static class PhoneApp
         var initialized = ClearStatics();
         Phone.Launch<MainApplication, MainActivity>();
         foreach (var type in initialized)
-            type.TypeInitializer!.Invoke(null, null);
+            RunTypeInitializer(type);
         if (waitForBasePage)
             await Phone.WaitForPage<MVVM.Views.BasePage>(TimeSpan.FromSeconds(20));
     }
@@ -138,4 +138,17 @@ public static class PhoneApp
 
     /// <summary>The user types into the entry.</summary>
     public static void Type(Entry entry, string text) => Ui(() => entry.Text = text);
+
+    /// <summary>
+    /// Runs a type's static initializer again. Reflection's Invoke does nothing once it has run (so
+    /// the fields cleared for a new process stayed unset); a call to it from emitted code runs it.
+    /// </summary>
+    static void RunTypeInitializer(System.Type type)
+    {
+        var method = new System.Reflection.Emit.DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true);
+        var il = method.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer!);
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        method.Invoke(null, null);
+    }
 }

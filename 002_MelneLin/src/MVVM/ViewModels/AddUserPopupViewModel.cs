@@ -17,6 +17,7 @@ public partial class AddUserPopupViewModel : ObservableObject
     private UserDetails _userDetails = new();
     private readonly Popup _handle;
     private readonly INavigation _navigation;
+    private readonly string _fileName;
     public static string OK_BUTTON = AppResources.ok;
     public static string CANCEL_BUTTON = AppResources.cancel;
     private readonly UserDB _dataHandling = new();
@@ -25,28 +26,27 @@ public partial class AddUserPopupViewModel : ObservableObject
     {
         _handle = handle;
         _navigation = contentPage.Navigation;
+        _fileName = (contentPage as UserPage)?.FileName;
     }
 
     [ObservableProperty]
     private string _username;
 
     [RelayCommand]
-    public void ButtonClicked(string buttonName)
+    public async Task ButtonClicked(string buttonName)
     {
         // Button names are compared with the localized OK text, so any other name, including
         // Cancel, skips saving but still navigates and closes.
         if (buttonName == OK_BUTTON)
         {
-            // SaveUserDetails is async void and not awaited, so navigation and Close run as soon
-            // as it first awaits, before the save result or its alert.
-            SaveUserDetails();
+            await SaveUserDetails();
         }
 
-        ConstantsHelpers.NavigateToAnotherPage(new UserPage(null), _navigation);
+        ConstantsHelpers.NavigateToAnotherPage(new UserPage(_fileName), _navigation);
         _handle.Close(null);
     }
 
-    public async void SaveUserDetails()
+    public async Task SaveUserDetails()
     {
         // Any exception ends the save silently, with no alert shown.
         try

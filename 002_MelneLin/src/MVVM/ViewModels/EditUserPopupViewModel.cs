@@ -15,6 +15,7 @@ public partial class EditUserPopupViewModel : ObservableObject
 {
     private readonly Popup _handle;
     private readonly INavigation _navigation;
+    private readonly string _fileName;
     private readonly UserDB _dataHandling = new();
 
     /// <summary>
@@ -26,6 +27,7 @@ public partial class EditUserPopupViewModel : ObservableObject
     {
         _handle = handle;
         _navigation = contentPage.Navigation;
+        _fileName = (contentPage as UserPage)?.FileName;
     }
 
     [ObservableProperty]
@@ -42,7 +44,7 @@ public partial class EditUserPopupViewModel : ObservableObject
             await UpdateUserDetails();
         }
 
-        ConstantsHelpers.NavigateToAnotherPage(new UserPage(null), _navigation);
+        ConstantsHelpers.NavigateToAnotherPage(new UserPage(_fileName), _navigation);
         _handle.Close(null);
     }
 

@@ -15,6 +15,7 @@ public partial class UserPage : ContentPage
     UserViewModel _userViewModel;
     RadioButton _selectedItem;
     string _fileName;
+    public string FileName => _fileName;
 
     public UserPage(string fileName)
     {
