@@ -1,7 +1,7 @@
 // Stand-in for the CommunityToolkit.Maui package (v1 popup API), which no registry here serves.
 // A popup is an Element with one Content view; a page shows it and the task of ShowPopupAsync ends
 // with the result given to Close. There is no screen: the host (the phone stand-in) learns of each
-// popup through PopupExtensions.PopupShown and may list the open ones.
+// popup through PopupExtensions.PopupShown.
 using CommunityToolkit.Maui.Core;
 using LayoutAlignment = Microsoft.Maui.Primitives.LayoutAlignment;
 
@@ -59,9 +59,6 @@ namespace CommunityToolkit.Maui.Views
 
         /// <summary>Raised on the page's thread when a page shows a popup (the host's view of the screen).</summary>
         public static event Action<Page, Popup>? PopupShown;
-
-        /// <summary>The popups shown and not yet closed, oldest first.</summary>
-        public static IReadOnlyList<Popup> OpenPopups { get { lock (open) return open.ToArray(); } }
 
         public static void ShowPopup(this Page page, Popup popup)
         {

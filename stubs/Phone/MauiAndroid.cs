@@ -93,8 +93,16 @@ namespace StandIn
         {
             var name = popup.GetType().Name;
             PhoneLog.Add("popup", name);
-            popup.Closed += (_, _) => PhoneLog.Add("popup", name + " closed");
+            lock (Popups) Popups.Add(popup);
+            popup.Closed += (_, _) =>
+            {
+                lock (Popups) Popups.Remove(popup);
+                PhoneLog.Add("popup", name + " closed");
+            };
         };
+
+        /// <summary>The popups on screen, oldest first; they go with the app's activity.</summary>
+        public static readonly List<CommunityToolkit.Maui.Views.Popup> Popups = new();
 
         public static void Show(Window window, IMauiContext context)
         {

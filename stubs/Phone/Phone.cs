@@ -95,6 +95,9 @@ namespace StandIn
             PhoneEssentials.ResetDisplay();
         }
 
+        /// <summary>The popups on screen over the page, oldest first.</summary>
+        public static IReadOnlyList<CommunityToolkit.Maui.Views.Popup> Popups { get { lock (WindowScreen.Popups) return WindowScreen.Popups.ToArray(); } }
+
         /// <summary>The page the user sees: the top modal page, or the current page of the navigation stack.</summary>
         public static Page? CurrentPage => UiThread.Run(() => Window is { } w ? WindowScreen.VisiblePage(w) : null);
 
@@ -126,6 +129,7 @@ namespace StandIn
             s_activity = null;
             ReelLink.CloseAll();
             PhoneSystem.UnregisterAll();
+            lock (WindowScreen.Popups) WindowScreen.Popups.Clear();
             Microsoft.Maui.ApplicationModel.AndroidPlatformExtensions.Clear();
             PhoneLog.Add("app", "ended");
             s_ended.TrySetResult();

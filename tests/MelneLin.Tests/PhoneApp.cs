@@ -84,7 +84,7 @@ public static class PhoneApp
     }
 
     /// <summary>The popups open over the page, newest first.</summary>
-    public static IEnumerable<Popup> Popups => PopupExtensions.OpenPopups.Reverse();
+    public static IEnumerable<Popup> Popups => Phone.Popups.Reverse();
 
     /// <summary>What the user sees: the newest popup if one is open, else the page and its title bar.</summary>
     public static IEnumerable<Element> Screen()

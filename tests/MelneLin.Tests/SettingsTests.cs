@@ -96,10 +96,8 @@ public class SettingsTests
         var model = new InclinometerModel { Site = "S", Inclinometer = "I1", TopDepth = 1, BottomDepth = 2, Interval = 1, DepthUnit = AppResources.meters, DisplayUnit = AppResources.mm };
         Assert.True(await new DataHandling().SaveInclinometerAsync(model, false, "", ""));
         Tap(AppResources.survey);
-        var list = await Phone.WaitForPage<InclinometerListPage>();
-        // The file buttons sit in a CollectionView, which realises no items without a screen: this
-        // runs what a file button's Clicked handler runs.
-        Ui(() => ((InclinometerListViewModel)list.BindingContext).ButtonClickedCommand.Execute("S-I1"));
+        await Phone.WaitForPage<InclinometerListPage>();
+        TapListItem("S-I1");
         await Phone.WaitForPage<SurveyPage>();
         await SurveyReady();
 
