@@ -39,12 +39,8 @@ public class SettingsTests
 
     static Entry[] Entries() => Ui(() => Screen().OfType<Entry>().ToArray());
 
-    /// <summary>What the survey reads as the active user: UserDB.GetSelectedUser (an internal class).</summary>
-    static async Task<string> SelectedUser()
-    {
-        var userDb = typeof(App).Assembly.GetType("MelneLin.Services.DataBase.UserDB")!;
-        return await (Task<string>)userDb.GetMethod("GetSelectedUser")!.Invoke(Activator.CreateInstance(userDb), null)!;
-    }
+    /// <summary>What the survey reads as the active user.</summary>
+    static Task<string> SelectedUser() => new UserDB().GetSelectedUser();
 
     [Fact]
     public async Task Users_are_added_refused_past_the_pattern_and_the_limit_picked_and_renamed()

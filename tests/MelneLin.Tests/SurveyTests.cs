@@ -1,11 +1,10 @@
 using System.Globalization;
-using System.Reflection;
 using MelneLin.Helper;
 using MelneLin.MVVM.Models;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
 using MelneLin.Services.Bluetooth;
-using SQLite;
+using MelneLin.Services.DataBase;
 using StandIn;
 using static MelneLin.Tests.PhoneApp;
 
@@ -146,11 +145,17 @@ public class SurveyTests
 
         await RestartAsync();
         await Until(() => App.Services.GetService<BluetoothUIController>()!.IsConnected, "the reconnect");
-        // The file is renamed (in Downloads, by a file manager) while the list shows it.
-        int pages = 0;
-        await OpenFromListAsync(() => { File.Move(DuxPath, DuxPath + ".old"); pages = PhoneLog.OfKind("page").Count; });
+        // The file is renamed (in Downloads, by a file manager) while survey control is open over the survey.
+        await OpenFromListAsync();
+        await WaitButton(AppResources.start_0_pass);
+        Tap("ic_action_overflow_dark");
+        await Until(() => Popups.FirstOrDefault() is OptionPopupPage, "the options");
+        Tap(AppResources.survey_control);
+        await Phone.WaitForPage<SurveyControlPage>();
+        File.Move(DuxPath, DuxPath + ".old");
+        Tap("navigation_cancel_dark");
         await PhoneLog.WaitFor("alert", AppResources.error);
-        await Until(() => PhoneLog.OfKind("page").Skip(pages).Any(p => p.Text == nameof(InclinometerListPage)), "the list again");
+        await Phone.WaitForPage<InclinometerListPage>();
     }
 
     // A .dux row: depth, A0, A180, B0, B180 in native digits from the probe's profile; unread faces as given.
@@ -165,16 +170,6 @@ public class SurveyTests
 
     static async Task<string[]> BookmarkRowsAsync() => (await new DataHandling().GetBookmarkDataAsync(Name))[2..];
 
-    [Table("SurveyControlModel")]
-    class SurveyControl
-    {
-        [PrimaryKey] public int ID { get; set; }
-        public double Stability { get; set; }
-        public double Motion { get; set; }
-        public double TapLockout { get; set; }
-        public double PullLockout { get; set; }
-    }
-
     /// <summary>Reconnected, short lockouts (and the active user) set, Quarry-IN1 saved, the probe at the bottom, the survey page open.</summary>
     static async Task StartSurveyAsync(string? user = null)
     {
@@ -184,13 +179,9 @@ public class SurveyTests
             BluetoothMemory.SaveLastDeviceName(Phone.BondedName);
         });
         await Until(() => App.Services.GetService<BluetoothUIController>()!.IsConnected, "the reconnect");
-        using (var db = new SQLiteConnection(Constants.DatabasePath))
-        {
-            db.CreateTable<SurveyControl>();
-            db.Insert(new SurveyControl { ID = 1, Stability = 0.01, Motion = 0.3, TapLockout = 0.2, PullLockout = 0.5 });
-            db.CreateTable<UserDetails>();
-            if (user != null) db.Insert(new UserDetails { UserName = user, IsEnabled = true });
-        }
+        await new SurveyControlDB().SaveItemAsync(new SurveyControlModel { ID = 1, Stability = 0.01, Motion = 0.3, TapLockout = 0.2, PullLockout = 0.5 });
+        if (user != null)
+            await new UserDB().SaveItemAsync(new UserDetails { UserName = user, IsEnabled = true });
         Assert.True(await new DataHandling().SaveInclinometerAsync(new InclinometerModel
         {
             Site = "Quarry", Inclinometer = "IN1", Description = "pit", TopDepth = 0.5, BottomDepth = 1.5, Interval = 0.5,
@@ -201,28 +192,16 @@ public class SurveyTests
         await WaitButton(AppResources.start_0_pass);
     }
 
-    /// <summary>Taps Quarry-IN1 in the survey list (its button made from the list's item template, as the phone shows it).</summary>
-    static async Task OpenFromListAsync(Action? meanwhile = null)
+    /// <summary>Taps Quarry-IN1 in the survey list.</summary>
+    static async Task OpenFromListAsync()
     {
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
-        meanwhile?.Invoke();
-        Ui(() =>
-        {
-            var list = Screen().OfType<CollectionView>().First();
-            var view = (View)list.ItemTemplate.CreateContent();
-            view.BindingContext = ((System.Collections.IEnumerable)list.ItemsSource).Cast<DuxFileList>().First(f => f.DuxFilename == Name);
-            ((IVisualTreeElement)view).GetVisualChildren().OfType<Button>().First().SendClicked();
-        });
+        TapListItem(Name);
     }
 
     /// <summary>Taps the survey page's main button, which acts through its tap gesture.</summary>
-    static void Press(string text) => Ui(() =>
-    {
-        var button = Screen().OfType<Button>().First(b => b.Text == text && b.IsEnabled);
-        var tap = button.GestureRecognizers.OfType<TapGestureRecognizer>().First();
-        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(tap, [button, null]);
-    });
+    static void Press(string text) => TapView(Find<Button>(b => b.Text == text && b.IsEnabled));
 
     static async Task PressAsync(string text)
     {
