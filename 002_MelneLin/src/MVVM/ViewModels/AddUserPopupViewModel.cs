@@ -75,7 +75,7 @@ public partial class AddUserPopupViewModel : ObservableObject
         }
     }
 
-    private static bool IsValidUsername(string name)
+    internal static bool IsValidUsername(string name)
     {
         // Null or whitespace is rejected before the regex runs, because Regex.IsMatch throws on
         // null.

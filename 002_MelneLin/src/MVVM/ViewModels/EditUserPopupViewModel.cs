@@ -6,7 +6,6 @@ using MelneLin.MVVM.Models;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
 using MelneLin.Services.DataBase;
-using System.Text.RegularExpressions;
 
 namespace MelneLin.MVVM.ViewModels;
 
@@ -53,7 +52,7 @@ public partial class EditUserPopupViewModel : ObservableObject
         // As in AddUserPopupViewModel, any exception ends the save silently.
         try
         {
-            if (!IsValidUsername(Username))
+            if (!AddUserPopupViewModel.IsValidUsername(Username))
             {
                 ConstantsHelpers.ShowMessageAlert(AppResources.invalid_name, AppResources.ok, AppResources.error);
                 return;
@@ -77,13 +76,5 @@ public partial class EditUserPopupViewModel : ObservableObject
         catch (Exception)
         {
         }
-    }
-
-    private static bool IsValidUsername(string name)
-    {
-        if (string.IsNullOrWhiteSpace(name)) return false;
-
-        var regex = new Regex(ConstantsHelpers.UserPattern);
-        return regex.IsMatch(name);
     }
 }
