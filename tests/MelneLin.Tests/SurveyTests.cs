@@ -13,7 +13,7 @@ namespace MelneLin.Tests;
 /// <summary>Surveys of Quarry-IN1 (0.5 to 1.5 m every 0.5 m, mm) with the simulated probe.</summary>
 public class SurveyTests
 {
-    const string Name = "Quarry-IN1";
+    internal const string Name = "Quarry-IN1";
 
     [Fact]
     public async Task A_tap_survey_saves_both_faces_under_the_active_user_then_opens_the_plots()
@@ -159,19 +159,19 @@ public class SurveyTests
     }
 
     // A .dux row: depth, A0, A180, B0, B180 in native digits from the probe's profile; unread faces as given.
-    static string Row(double depth, bool face0, bool face180, string unread = "")
+    internal static string Row(double depth, bool face0, bool face180, string unread = "")
     {
         var ((a, b), (oa, ob)) = (Probe.Profile(depth), Probe.Offset180);
         string R(bool read, int v) => read ? v.ToString(CultureInfo.InvariantCulture) : unread;
         return string.Join(",", depth.ToString(CultureInfo.InvariantCulture), R(face0, a), R(face180, oa - a), R(face0, b), R(face180, ob - b));
     }
 
-    static string DuxPath => Path.Combine(new DataHandling().GetInclinometerDataFolder(), Name + ".dux");
+    internal static string DuxPath => Path.Combine(new DataHandling().GetInclinometerDataFolder(), Name + ".dux");
 
     static async Task<string[]> BookmarkRowsAsync() => (await new DataHandling().GetBookmarkDataAsync(Name))[2..];
 
     /// <summary>Reconnected, short lockouts (and the active user) set, Quarry-IN1 saved, the probe at the bottom, the survey page open.</summary>
-    static async Task StartSurveyAsync(string? user = null)
+    internal static async Task StartSurveyAsync(string? user = null)
     {
         await StartAsync(() =>
         {
@@ -203,13 +203,13 @@ public class SurveyTests
     /// <summary>Taps the survey page's main button, which acts through its tap gesture.</summary>
     static void Press(string text) => TapView(Find<Button>(b => b.Text == text && b.IsEnabled));
 
-    static async Task PressAsync(string text)
+    internal static async Task PressAsync(string text)
     {
         await WaitButton(text);
         Press(text);
     }
 
-    static Task WaitButton(string text, int seconds = 15) => Until(() => Phone.CurrentPage is SurveyPage && !Popups.Any() &&
+    internal static Task WaitButton(string text, int seconds = 15) => Until(() => Phone.CurrentPage is SurveyPage && !Popups.Any() &&
         Screen().OfType<Button>().Any(b => b.Text == text), "the button " + text, seconds);
 
     static string Depth() => Find<Button>(b => b.StyleId == "surveyDepthButton").Text;
@@ -217,7 +217,7 @@ public class SurveyTests
     static void Check(string radio) => Ui(() => Screen().OfType<RadioButton>().First(r => Equals(r.Content, radio)).IsChecked = true);
 
     /// <summary>Taps each stable reading, then pulls the probe up to the next depth (0: none).</summary>
-    static async Task TapAtAsync(params double[] nextDepths)
+    internal static async Task TapAtAsync(params double[] nextDepths)
     {
         foreach (var next in nextDepths)
         {

@@ -1482,7 +1482,7 @@ public partial class SurveyViewModel : ObservableObject
             // Corrected mode skips normal loading and starts polling right away.
             if (_showCorrectedMode)
                 {
-                    StartCorrectedMode();
+                    await StartCorrectedMode();
                     ButtonClicked();
                 }
                 else
@@ -2161,7 +2161,7 @@ public partial class SurveyViewModel : ObservableObject
                                     ChecksumA = ChecksumB = string.Empty;
                                     LastRecordedDepth = string.Empty;
                                     ActiveDepth = _depth.ToString();
-                                    SetButtonDetails("End Corrected Mode", Colors.Orange.ToRgbaHex(), true);
+                                    SetButtonDetails(AppResources.end_corrected_mode, Colors.Orange.ToRgbaHex(), true);
                                     SurveyStatus.SetCurrentMode(SurveyStatus.SurveyStatusMode.CorrectedMode);
                                 });
                                 _receiveBuffer.Clear();
@@ -2468,7 +2468,7 @@ public partial class SurveyViewModel : ObservableObject
             }
         }
 
-        private async void StartCorrectedMode()
+        private async Task StartCorrectedMode()
         {
             await GetSurveyParamatersAsync();
             StepperMinValue=_topDepth = _inclinometerModel.TopDepth;
