@@ -1,3 +1,4 @@
+using MelneLin.Helper;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
 using StandIn;
@@ -56,6 +57,7 @@ public class CorrectedTests
         int[] kept = [0, 1, 2, 4, 5, 6, 7, 8, 9, 10, 11, 12];
         Assert.Equal(kept.Select(i => surveyLine[i]), kept.Select(i => corrected[survey].Split(',')[i]));
         Assert.Equal("1", corrected[survey].Split(',')[14]);
+        await Until(() => !new DataHandling().IsFileBookmarked(Name), "no bookmark left");
     }
 
     static async Task OpenTableAsync()

@@ -2600,6 +2600,7 @@ public partial class SurveyViewModel : ObservableObject
         private async void UpdateData()
         {
             await _dataHandling.UpdateLastItemAsync(_dataSet, InclinometerName + ".dux", _passedCount, _recordCount, "", _username);
+            await _dataHandling.DeleteBookmarkAsync(string.Format("{0}.dux", InclinometerName));
         }
 
         private async void ButtonClicked()
