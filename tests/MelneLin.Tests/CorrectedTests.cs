@@ -14,16 +14,7 @@ public class CorrectedTests
     public async Task A_corrected_reading_replaces_only_that_depth_on_that_face_and_cancel_changes_nothing()
     {
         await StartSurveyAsync();
-        await PressAsync(AppResources.start_0_pass);
-        await TapAtAsync(1.0, 0.5, 0);
-        await PressAsync(AppResources.end_0_pass);
-        Probe.Turn();
-        Probe.LowerTo(1.5);
-        await PressAsync(AppResources.start_180_pass);
-        await TapAtAsync(1.0, 0.5, 0);
-        await PressAsync(AppResources.end_180_pass);
-        await PressAsync(AppResources.done);
-        await Phone.WaitForPage<PlotDataPage>();
+        await SurveyBothFacesAsync();
         var rows = File.ReadAllLines(DuxPath);
         var survey = Array.FindLastIndex(rows, l => l.StartsWith("Survey,"));
         var surveyLine = rows[survey].Split(',');

@@ -19,16 +19,7 @@ public class SurveyTests
     public async Task A_tap_survey_saves_both_faces_under_the_active_user_then_opens_the_plots()
     {
         await StartSurveyAsync("Ann");
-        await PressAsync(AppResources.start_0_pass);
-        await TapAtAsync(1.0, 0.5, 0);
-        await PressAsync(AppResources.end_0_pass);
-        Probe.Turn();
-        Probe.LowerTo(1.5);
-        await PressAsync(AppResources.start_180_pass);
-        await TapAtAsync(1.0, 0.5, 0);
-        await PressAsync(AppResources.end_180_pass);
-        await PressAsync(AppResources.done);
-        await Phone.WaitForPage<PlotDataPage>();
+        await SurveyBothFacesAsync();
 
         var survey = (await new DataHandling().GetInclinometerFileDataAsync(Name)).Split('\n');
         Assert.Equal("Ann", survey[0].Split(',')[12]);
@@ -190,6 +181,21 @@ public class SurveyTests
         Probe.LowerTo(1.5);
         await OpenFromListAsync();
         await WaitButton(AppResources.start_0_pass);
+    }
+
+    /// <summary>Both passes in tap mode, the probe pulled up from 1.5 to 0.5 m on each face, then done and the plots.</summary>
+    internal static async Task SurveyBothFacesAsync()
+    {
+        await PressAsync(AppResources.start_0_pass);
+        await TapAtAsync(1.0, 0.5, 0);
+        await PressAsync(AppResources.end_0_pass);
+        Probe.Turn();
+        Probe.LowerTo(1.5);
+        await PressAsync(AppResources.start_180_pass);
+        await TapAtAsync(1.0, 0.5, 0);
+        await PressAsync(AppResources.end_180_pass);
+        await PressAsync(AppResources.done);
+        await Phone.WaitForPage<PlotDataPage>();
     }
 
     /// <summary>Taps Quarry-IN1 in the survey list.</summary>
