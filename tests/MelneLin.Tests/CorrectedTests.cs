@@ -21,7 +21,7 @@ public class CorrectedTests
 
         await OpenTableAsync();
         await TapRowAsync("1");
-        Ui(() => Find<Button>().SendClicked());
+        Tap("Cancel");
         await Until(() => !Popups.Any(), "the popup closed");
         await Task.Delay(300);
         Assert.IsType<PlotViewDataPage>(Phone.CurrentPage);
@@ -68,7 +68,7 @@ public class CorrectedTests
     static async Task CorrectAsync(string depth, string face)
     {
         await TapRowAsync(depth);
-        TapView(Find<Entry>(e => e.Text == face));
+        Tap(face);
         await Phone.WaitForPage<SurveyPage>();
         await PressAsync(AppResources.tap);
         await PressAsync(AppResources.end_corrected_mode);

@@ -2,7 +2,6 @@ using MelneLin.Helper;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
 using StandIn;
-using ZXing.Net.Maui.Controls;
 using static MelneLin.Tests.PhoneApp;
 
 namespace MelneLin.Tests;
@@ -23,9 +22,9 @@ public class InclinometerTests
         await Phone.WaitForPage<AddInclinometerPage>();
 
         Fill("North", "I1", "45", "0.5", "0.5", "3");
-        Assert.Equal([AppResources.mm, AppResources.meters], [Form()[4].Text, Form()[5].Text]);
-        TapView(Form()[4]);
-        Assert.Equal(AppResources.digi_metric, Ui(() => Form()[4].Text));
+        Assert.Equal([AppResources.mm, AppResources.meters], [Entries()[4].Text, Entries()[5].Text]);
+        TapView(Entries()[4]);
+        Assert.Equal(AppResources.digi_metric, Ui(() => Entries()[4].Text));
         Tap("ic_action_done_dark");
 
         await Phone.WaitForPage<InclinometerListPage>();
@@ -40,7 +39,7 @@ public class InclinometerTests
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
         Tap("new_dark");
-        var page = await Phone.WaitForPage<AddInclinometerPage>();
+        await Phone.WaitForPage<AddInclinometerPage>();
 
         // A metric interval off the 0.5 m steps, a top depth other than the interval (a survey's
         // rows would not be the bottom / top rows DuxValidator counts), then a name already taken.
@@ -48,11 +47,11 @@ public class InclinometerTests
         await Refused(AppResources.Interval_validation, AppResources.interval, 6);
         Fill("North", "I1", "45", "0.5", "1", "3");
         await Refused(AppResources.top_depth_validation_meter, AppResources.top_depth, 7);
-        Assert.Equal(Colors.Black, Ui(() => Form()[6].TextColor));
-        Type(Form()[7], "0.5");
+        Assert.Equal(Colors.Black, Ui(() => Entries()[6].TextColor));
+        Type(Entries()[7], "0.5");
         await Refused(AppResources.inclinometer_already_exists, AppResources.inclinometer, 1);
 
-        Ui(() => page.SendBackButtonPressed());
+        Back();
         await PhoneLog.WaitFor("alert", AppResources.backing_out);
         await Phone.WaitForPage<InclinometerListPage>();
         Assert.Equal(Installation, File.ReadAllText(DataFile("North-I1")).Trim());
@@ -69,13 +68,13 @@ public class InclinometerTests
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
 
-        TapListItem("Bad-I10");
+        Tap("Bad-I10");
         var messages = DuxValidator.Validate(DataFile("Bad-I10"));
         Assert.True(messages.Count > 1);
         await PhoneLog.WaitFor("alert", string.Join(Environment.NewLine, messages));
 
         // Bad-I10 also contains "Bad-I1": the valid one is checked itself and goes on to the survey.
-        TapListItem("Bad-I1");
+        Tap("Bad-I1");
         await PhoneLog.WaitFor("toast", AppResources.communication_error);
         Assert.Single(PhoneLog.OfKind("alert"));
     }
@@ -92,16 +91,16 @@ public class InclinometerTests
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
 
-        await LongPress("South-I2");
+        await HoldAsync("South-I2");
         await PhoneLog.WaitFor("alert", string.Format(AppResources.survey_bookmark_clear, "South-I2"));
         Assert.IsType<InclinometerListPage>(Phone.CurrentPage);
 
-        await LongPress("North-I1");
+        await HoldAsync("North-I1");
         await Phone.WaitForPage<AddInclinometerPage>();
-        await Until(() => Form()[0].Text == "North", "the form filled in");
-        Assert.Equal(["North", "I1", "Borehole", "45", AppResources.mm, AppResources.meters, "0.5", "0.5", "1.5"], Ui(() => Form().Select(e => e.Text)));
+        await Until(() => Entries()[0].Text == "North", "the form filled in");
+        Assert.Equal(["North", "I1", "Borehole", "45", AppResources.mm, AppResources.meters, "0.5", "0.5", "1.5"], Ui(() => Entries().Select(e => e.Text)));
         Assert.Equal(AppResources.metric, Ui(() => Find<Picker>().SelectedItem));
-        Type(Form()[1], "I3");
+        Type(Entries()[1], "I3");
         Tap("ic_action_done_dark");
 
         await Phone.WaitForPage<InclinometerListPage>();
@@ -135,15 +134,13 @@ public class InclinometerTests
     }
 
     /// <summary>The form's entries: site, inclinometer, description, A0, display unit, depth unit, interval, top, bottom.</summary>
-    static List<Entry> Form() => Ui(() => Screen().OfType<Entry>().ToList());
-
     static void Fill(string site, string inclinometer, string a0, string interval, string top, string bottom)
     {
-        var form = Form();
+        var form = Entries();
         Type(form[0], site);
         Type(form[1], inclinometer);
         Type(form[3], a0);
-        Ui(() => Find<Picker>().SelectedIndex = 0);
+        Tap(AppResources.metric);
         Type(form[6], interval);
         Type(form[7], top);
         Type(form[8], bottom);
@@ -156,19 +153,8 @@ public class InclinometerTests
         Tap("ic_action_done_dark");
         await PhoneLog.WaitFor("toast", message);
         Assert.Equal(Colors.Red, Ui(() => Find<Label>(l => l.Text == label).TextColor));
-        Assert.Equal(Colors.Red, Ui(() => Form()[entry].TextColor));
+        Assert.Equal(Colors.Red, Ui(() => Entries()[entry].TextColor));
         Assert.IsType<AddInclinometerPage>(Phone.CurrentPage);
-    }
-
-    /// <summary>The list's entries, each made from the CollectionView's template as a screen draws it.</summary>
-    /// <summary>Holds the entry down until its page's one-second timer has fired.</summary>
-    static async Task LongPress(string name)
-    {
-        var button = ListButtons().Single(b => b.Text == name);
-        var count = PhoneLog.Entries.Count;
-        Ui(() => button.SendPressed());
-        await Until(() => PhoneLog.Entries.Skip(count).Any(e => e.Kind is "alert" or "page"), "the long press");
-        Ui(() => button.SendReleased());
     }
 
     /// <summary>Options, scan, and the camera sees the code as a QR picture.</summary>
@@ -178,8 +164,7 @@ public class InclinometerTests
         await Until(() => Popups.Any(), "the options");
         Tap(AppResources.scan);
         await Phone.WaitForPage<ScanQRCodePage>();
-        var picture = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
-        Assert.True(await Find<CameraBarcodeReaderView>().SeeAsync(picture.Pixels, picture.Width, picture.Height));
+        Assert.True(await ScanAsync(text));
     }
 
     static string DataFile(string name) => Path.Combine(PhoneSettings.DownloadsFolder, "MelneLin", "Inclinometers", name + ".dux");

@@ -1,5 +1,4 @@
 using System.Reflection;
-using CommunityToolkit.Maui.Views;
 using StandIn;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,7 +8,7 @@ namespace MelneLin.Tests;
 /// <summary>
 /// Test helpers: the app started on the phone stand-in as Android starts it, in a fresh process
 /// of its own (new data folders, the phone's defaults, the app's static state as a new process has
-/// it), and the user's taps and typing on what the phone shows.
+/// it). The user's touches go through the phone's TouchScreen.
 /// </summary>
 public static class PhoneApp
 {
@@ -82,80 +81,6 @@ public static class PhoneApp
             await Task.Delay(50);
         }
     }
-
-    /// <summary>The popups open over the page, newest first.</summary>
-    public static IEnumerable<Popup> Popups => Phone.Popups.Reverse();
-
-    /// <summary>What the user sees: the newest popup if one is open, else the page and its title bar.</summary>
-    public static IEnumerable<Element> Screen()
-    {
-        if (Popups.FirstOrDefault() is { Content: { } content })
-            return Descendants(content);
-        var page = Phone.CurrentPage!;
-        var titleView = NavigationPage.GetTitleView(page);
-        return Descendants(page).Concat(titleView == null ? [] : Descendants(titleView));
-    }
-
-    static IEnumerable<Element> Descendants(Element root)
-    {
-        yield return root;
-        foreach (var child in ((IVisualTreeElement)root).GetVisualChildren().OfType<Element>())
-            foreach (var element in Descendants(child))
-                yield return element;
-    }
-
-    public static T Find<T>(Func<T, bool>? match = null) where T : Element =>
-        Ui(() => Screen().OfType<T>().First(e => match?.Invoke(e) ?? true));
-
-    /// <summary>
-    /// The user taps what shows <paramref name="text"/>: a button with that text, or a view whose tap
-    /// gesture carries it as its parameter or that is (or holds) a label with that text.
-    /// </summary>
-    public static void Tap(string text) => Ui(() =>
-    {
-        foreach (var element in Screen())
-        {
-            if (element is Button button && button.Text == text)
-            {
-                button.SendClicked();
-                return;
-            }
-            if (element is View view && TapGesture(view) is { } tap &&
-                (Equals(tap.CommandParameter, text) || (view is Label l ? l.Text == text : Descendants(view).OfType<Label>().Any(l => l.Text == text))))
-            {
-                Tap(view, tap);
-                return;
-            }
-        }
-        throw new InvalidOperationException($"Nothing showing \"{text}\" on {Phone.CurrentPage?.GetType().Name}");
-    });
-
-    static TapGestureRecognizer? TapGesture(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-
-    static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
-
-    static void Tap(View view, TapGestureRecognizer tap) => SendTapped.Invoke(tap, [view, null]);
-
-    /// <summary>The user types into the entry.</summary>
-    public static void Type(Entry entry, string text) => Ui(() => entry.Text = text);
-
-    /// <summary>
-    /// The buttons of the lists on screen: a screen draws each CollectionView item from its
-    /// template, so each item is made here the same way.
-    /// </summary>
-    public static List<Button> ListButtons() => Ui(() => Screen().OfType<CollectionView>()
-        .SelectMany(list => (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item =>
-        {
-            var view = (View)list.ItemTemplate.CreateContent();
-            view.BindingContext = item;
-            return Descendants(view).OfType<Button>().Single();
-        })).ToList());
-
-    /// <summary>The user taps the list item showing <paramref name="text"/>.</summary>
-    public static void TapListItem(string text) => Ui(() => ListButtons().First(b => b.Text == text).SendClicked());
-
-    /// <summary>The user taps the view (its tap gesture).</summary>
-    public static void TapView(View view) => Ui(() => Tap(view, TapGesture(view)!));
 
     /// <summary>Runs a type's static initializer again: reflection's Invoke does nothing once the type is initialized.</summary>
     static void RunInitializer(Type type)

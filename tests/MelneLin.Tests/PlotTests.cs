@@ -47,7 +47,7 @@ public class PlotTests
     {
         Tap(AppResources.plot);
         await Phone.WaitForPage<InclinometerListPage>();
-        TapListItem(file);
+        Tap(file);
         await Phone.WaitForPage<PlotDataPage>();
     }
 
@@ -173,7 +173,7 @@ public class PlotTests
 
         Tap(AppResources.plot);
         await Phone.WaitForPage<InclinometerListPage>();
-        TapListItem("Site-None");
+        Tap("Site-None");
         await PhoneLog.WaitFor("alert", AppResources.record_some_data);
         Assert.IsType<InclinometerListPage>(Phone.CurrentPage);
         Tap("navigation_cancel_dark");

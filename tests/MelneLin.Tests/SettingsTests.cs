@@ -35,10 +35,6 @@ public class SettingsTests
 
     static RadioButton Radio(string content) => Radios().First(r => (string)r.Content == content);
 
-    static void Check(string content) => Ui(() => Radio(content).IsChecked = true);
-
-    static Entry[] Entries() => Ui(() => Screen().OfType<Entry>().ToArray());
-
     /// <summary>What the survey reads as the active user.</summary>
     static Task<string> SelectedUser() => new UserDB().GetSelectedUser();
 
@@ -93,7 +89,7 @@ public class SettingsTests
         Assert.True(await new DataHandling().SaveInclinometerAsync(model, false, "", ""));
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
-        TapListItem("S-I1");
+        Tap("S-I1");
         await Phone.WaitForPage<SurveyPage>();
         await SurveyReady();
 
@@ -128,7 +124,7 @@ public class SettingsTests
         Tap(AppResources.cancel);
         await Option(AppResources.sound);
         await Until(() => Radio(AppResources.foghorn).IsChecked, "foghorn shown again");
-        Ui(() => Find<CheckBox>().IsChecked = false);
+        Check(AppResources.sound_on);
         Assert.All(Radios(), r => Assert.False(r.IsEnabled));
         Tap(AppResources.ok);
         for (int i = 0; i < 100 && (await new SoundPopupModelDB().GetItemAsync(1)).IsSoundOn; i++)

@@ -59,13 +59,11 @@ public class SurveyTests
         await Until(() => Screen().OfType<Label>().Any(l => l.Text == "+" + a), "the reading in digi metric");
         Assert.Contains(Screen().OfType<Label>(), l => l.Text == AppResources.digi_metric);
 
-        var depth = Find<Button>(b => b.StyleId == "surveyDepthButton");
-        Ui(depth.SendPressed);
+        await HoldAsync(Depth());
         await WaitButton(AppResources.ok, 3);
-        Ui(depth.SendReleased);
-        Ui(() => Find<Stepper>(s => s.IsVisible).Value = 1.0);
+        Step(1.0);
         Probe.LowerTo(1.0);
-        Press(AppResources.ok);
+        Tap(AppResources.ok);
         await TapAtAsync(0.5);
 
         Assert.Equal([Row(0.5, false, false), Row(1.0, true, false), Row(1.5, false, false)], await BookmarkRowsAsync());
@@ -203,24 +201,19 @@ public class SurveyTests
     {
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
-        TapListItem(Name);
+        Tap(Name);
     }
-
-    /// <summary>Taps the survey page's main button, which acts through its tap gesture.</summary>
-    static void Press(string text) => TapView(Find<Button>(b => b.Text == text && b.IsEnabled));
 
     internal static async Task PressAsync(string text)
     {
         await WaitButton(text);
-        Press(text);
+        Tap(text);
     }
 
     internal static Task WaitButton(string text, int seconds = 15) => Until(() => Phone.CurrentPage is SurveyPage && !Popups.Any() &&
         Screen().OfType<Button>().Any(b => b.Text == text), "the button " + text, seconds);
 
     static string Depth() => Find<Button>(b => b.StyleId == "surveyDepthButton").Text;
-
-    static void Check(string radio) => Ui(() => Screen().OfType<RadioButton>().First(r => Equals(r.Content, radio)).IsChecked = true);
 
     /// <summary>Taps each stable reading, then pulls the probe up to the next depth (0: none).</summary>
     internal static async Task TapAtAsync(params double[] nextDepths)

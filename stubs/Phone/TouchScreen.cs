@@ -1,0 +1,203 @@
+// Stand-in for the phone's touch screen (and the camera's view): what the screen shows (the top popup,
+// or the page with its title view) and the user's touches on it: tap, hold, type, check, step, the
+// hardware Back button, and a QR code held in front of the camera. Each acts on the UI thread; a touch
+// that finds nothing showing its text throws InvalidOperationException.
+using System.Reflection;
+using System.Text;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using ZXing.Net.Maui.Controls;
+
+namespace StandIn
+{
+    public static class TouchScreen
+    {
+        /// <summary>The popups open over the page, newest first.</summary>
+        public static IEnumerable<Popup> Popups => Phone.Popups.Reverse();
+
+        /// <summary>What the user sees, in order: the newest popup if one is open, else the page and its title view; hidden views left out.</summary>
+        public static IReadOnlyList<Element> Screen() => UiThread.Run(() =>
+        {
+            if (Popups.FirstOrDefault() is { Content: { } content })
+                return Descendants(content).ToList();
+            var page = Phone.CurrentPage!;
+            var titleView = NavigationPage.GetTitleView(page);
+            return Descendants(page).Concat(titleView == null ? [] : Descendants(titleView)).Distinct().ToList();
+        });
+
+        static IEnumerable<Element> Descendants(Element root)
+        {
+            if (root is VisualElement { IsVisible: false })
+                yield break;
+            yield return root;
+            foreach (var child in ((IVisualTreeElement)root).GetVisualChildren().OfType<Element>())
+                foreach (var element in Descendants(child))
+                    yield return element;
+        }
+
+        public static T Find<T>(Func<T, bool>? match = null) where T : Element =>
+            UiThread.Run(() => Screen().OfType<T>().First(e => match?.Invoke(e) ?? true));
+
+        static InvalidOperationException NothingShowing(string text) =>
+            new($"Nothing showing \"{text}\" on {Popups.FirstOrDefault()?.GetType().Name ?? Phone.CurrentPage?.GetType().Name}");
+
+        /// <summary>
+        /// Taps what shows <paramref name="text"/>: a button (through its tap gesture where it has one), a
+        /// view whose tap gesture carries the text as its parameter or that shows (or holds a label with)
+        /// the text, a list item, or a picker's item.
+        /// </summary>
+        public static void Tap(string text) => UiThread.Run(() =>
+        {
+            foreach (var element in Screen())
+            {
+                if (element is not View { IsEnabled: true } view)
+                    continue;
+                var tap = TapGesture(view);
+                if (view is Button button && button.Text == text && tap == null)
+                {
+                    button.SendClicked();
+                    return;
+                }
+                if (tap != null && (Equals(tap.CommandParameter, text) || Text(view) == text || Descendants(view).OfType<Label>().Any(l => l.Text == text)))
+                {
+                    Tap(view, tap);
+                    return;
+                }
+            }
+            if (ListButtons().FirstOrDefault(b => b.Text == text) is { } item)
+                item.SendClicked();
+            else if (Screen().OfType<Picker>().FirstOrDefault(p => p.IsEnabled && p.Items.Contains(text)) is { } picker)
+                picker.SelectedItem = text;
+            else
+                throw NothingShowing(text);
+        });
+
+        static TapGestureRecognizer? TapGesture(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+
+        static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
+        static void Tap(View view, TapGestureRecognizer tap) => SendTapped.Invoke(tap, [view, null]);
+
+        /// <summary>Taps the view (its tap gesture).</summary>
+        public static void TapView(View view) => UiThread.Run(() => Tap(view, TapGesture(view)!));
+
+        /// <summary>Holds down the button or list item showing <paramref name="text"/> for two seconds: a long press.</summary>
+        public static async Task HoldAsync(string text)
+        {
+            var button = UiThread.Run(() => Screen().OfType<Button>().Concat(ListButtons()).FirstOrDefault(b => b.IsEnabled && b.Text == text)) ?? throw NothingShowing(text);
+            UiThread.Run(button.SendPressed);
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            UiThread.Run(button.SendReleased);
+        }
+
+        /// <summary>The entries on screen, numbered from 1 in <see cref="Show"/>.</summary>
+        public static IReadOnlyList<Entry> Entries() => UiThread.Run(() => Screen().OfType<Entry>().ToList());
+
+        /// <summary>Types into the entry: its text becomes <paramref name="text"/>.</summary>
+        public static void Type(Entry entry, string text) => UiThread.Run(() => entry.Text = text);
+
+        public static void Type(int number, string text)
+        {
+            var entries = Entries();
+            if (number < 1 || number > entries.Count)
+                throw new InvalidOperationException($"No entry {number}: {entries.Count} on screen");
+            Type(entries[number - 1], text);
+        }
+
+        /// <summary>Checks the radio button showing <paramref name="text"/>, or flips the check box beside a label showing it.</summary>
+        public static void Check(string text) => UiThread.Run(() =>
+        {
+            if (Screen().OfType<RadioButton>().FirstOrDefault(r => r.IsEnabled && Equals(r.Content, text)) is { } radio)
+                radio.IsChecked = true;
+            else if (Screen().OfType<CheckBox>().FirstOrDefault(c => c.IsEnabled && Text(c) == text) is { } box)
+                box.IsChecked = !box.IsChecked;
+            else
+                throw NothingShowing(text);
+        });
+
+        /// <summary>Sets the stepper on screen to <paramref name="value"/>.</summary>
+        public static void Step(double value) => UiThread.Run(() =>
+            (Screen().OfType<Stepper>().FirstOrDefault() ?? throw new InvalidOperationException("No stepper on screen")).Value = value);
+
+        /// <summary>The hardware Back button: the window hands it to the page on screen.</summary>
+        public static bool Back() => UiThread.Run(() => ((IWindow)Phone.Window!).BackButtonClicked());
+
+        /// <summary>The camera on screen sees a QR code holding <paramref name="text"/>; true when it read and reported it.</summary>
+        public static Task<bool> ScanAsync(string text)
+        {
+            var camera = UiThread.Run(() => Screen().OfType<CameraBarcodeReaderView>().FirstOrDefault()) ?? throw NothingShowing("a camera");
+            var picture = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
+            return camera.SeeAsync(picture.Pixels, picture.Width, picture.Height);
+        }
+
+        /// <summary>
+        /// The buttons of the lists on screen: a screen draws each CollectionView item from its
+        /// template, so each item is made here the same way.
+        /// </summary>
+        public static List<Button> ListButtons() => UiThread.Run(() => Screen().OfType<CollectionView>().SelectMany(Items).ToList());
+
+        static IEnumerable<Button> Items(CollectionView list) => (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(item =>
+        {
+            var view = (View)list.ItemTemplate.CreateContent();
+            view.BindingContext = item;
+            return Descendants(view).OfType<Button>().Single();
+        });
+
+        /// <summary>The text a view shows; a check box shows the label beside it, an icon the name its tap passes.</summary>
+        static string? Text(Element element) => element switch
+        {
+            Label label => label.Text,
+            Button button => button.Text,
+            Entry entry => entry.Text,
+            RadioButton radio => radio.Content as string,
+            CheckBox box => (box.Parent as Layout)?.OfType<Label>().FirstOrDefault()?.Text,
+            View view when TapGesture(view)?.CommandParameter is string name => name,
+            _ => null,
+        };
+
+        /// <summary>Whether an enabled view on screen, a list item or a picker's item shows <paramref name="text"/>.</summary>
+        public static bool Shows(string text) => UiThread.Run(() =>
+            Screen().Any(e => e is VisualElement { IsEnabled: true } && Text(e) == text) ||
+            ListButtons().Any(b => b.Text == text) || Screen().OfType<Picker>().Any(p => p.Items.Contains(text)));
+
+        /// <summary>Waits until the screen shows <paramref name="text"/>; false after <paramref name="timeout"/>.</summary>
+        public static async Task<bool> WaitForAsync(string text, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (!Shows(text))
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                await Task.Delay(50);
+            }
+            return true;
+        }
+
+        /// <summary>What the screen shows, one line each: the page or top popup, then its labels, buttons, icons, entries, radio buttons, check boxes, steppers, pickers and list items.</summary>
+        public static string Show() => UiThread.Run(() =>
+        {
+            var text = new StringBuilder((Popups.FirstOrDefault() as Element ?? Phone.CurrentPage)?.GetType().Name ?? "nothing").AppendLine();
+            int entry = 0;
+            foreach (var element in Screen())
+            {
+                var line = element switch
+                {
+                    Label label => label.Text is { Length: > 0 } ? "label: " + label.Text : null,
+                    Button button => "button: " + button.Text + (button.IsEnabled ? "" : " (disabled)"),
+                    Entry e => $"entry {++entry}: {e.Text}",
+                    RadioButton radio => $"radio ({(radio.IsChecked ? "x" : " ")}) {Text(radio)}",
+                    CheckBox box => $"check [{(box.IsChecked ? "x" : " ")}] {Text(box)}",
+                    Stepper stepper => $"stepper: {stepper.Value} ({stepper.Minimum} to {stepper.Maximum})",
+                    Picker picker => $"picker: {picker.SelectedItem ?? picker.Title} [{string.Join(" | ", picker.Items)}]",
+                    CollectionView list => string.Join(Environment.NewLine + "  ", Items(list).Select(b => "item: " + b.Text)),
+                    View view when Text(view) is { } name => "icon: " + name,
+                    _ => null,
+                };
+                if (!string.IsNullOrEmpty(line))
+                    text.Append("  ").AppendLine(line);
+            }
+            return text.ToString().TrimEnd();
+        });
+    }
+}
