@@ -65,12 +65,12 @@ namespace StandIn
                     return;
                 }
             }
-            if (ListButtons().FirstOrDefault(b => b.Text == text) is { } item)
-                item.SendClicked();
-            else if (Screen().OfType<Picker>().FirstOrDefault(p => p.IsEnabled && p.Items.Contains(text)) is { } picker)
-                picker.SelectedItem = text;
-            else
-                throw NothingShowing(text);
+            switch (Lines().FirstOrDefault(l => l.Kind == "item" && l.Text == text && l.View is VisualElement { IsEnabled: true }).View)
+            {
+                case Button item: item.SendClicked(); break;
+                case Picker picker: picker.SelectedItem = text; break;
+                default: throw NothingShowing(text);
+            }
         });
 
         static TapGestureRecognizer? TapGesture(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
@@ -85,7 +85,7 @@ namespace StandIn
         /// <summary>Holds down the button or list item showing <paramref name="text"/> for two seconds: a long press.</summary>
         public static async Task HoldAsync(string text)
         {
-            var button = UiThread.Run(() => Screen().OfType<Button>().Concat(ListButtons()).FirstOrDefault(b => b.IsEnabled && b.Text == text)) ?? throw NothingShowing(text);
+            var button = UiThread.Run(() => Lines().Select(l => l.View).OfType<Button>().FirstOrDefault(b => b.IsEnabled && b.Text == text)) ?? throw NothingShowing(text);
             UiThread.Run(button.SendPressed);
             await Task.Delay(TimeSpan.FromSeconds(2));
             UiThread.Run(button.SendReleased);
@@ -156,10 +156,12 @@ namespace StandIn
             _ => null,
         };
 
-        /// <summary>Whether an enabled view on screen, a list item or a picker's item shows <paramref name="text"/>.</summary>
+        /// <summary>
+        /// Whether an enabled view on screen shows <paramref name="text"/>: its text, or its line of
+        /// <see cref="Show"/> after the kind (a radio button "(x) Tap", a check box "[x] Sound on").
+        /// </summary>
         public static bool Shows(string text) => UiThread.Run(() =>
-            Screen().Any(e => e is VisualElement { IsEnabled: true } && Text(e) == text) ||
-            ListButtons().Any(b => b.Text == text) || Screen().OfType<Picker>().Any(p => p.Items.Contains(text)));
+            Lines().Any(l => l.View is VisualElement { IsEnabled: true } && (l.Text == text || Text(l.View) == text)));
 
         /// <summary>Waits until the screen shows <paramref name="text"/>; false after <paramref name="timeout"/>.</summary>
         public static async Task<bool> WaitForAsync(string text, TimeSpan timeout)
@@ -174,30 +176,37 @@ namespace StandIn
             return true;
         }
 
-        /// <summary>What the screen shows, one line each: the page or top popup, then its labels, buttons, icons, entries, radio buttons, check boxes, steppers, pickers and list items.</summary>
+        /// <summary>What the screen shows, one line each: the page or top popup, then its labels, buttons, icons, entries, radio buttons, check boxes, steppers, pickers and the items of its lists.</summary>
         public static string Show() => UiThread.Run(() =>
+            string.Join(Environment.NewLine + "  ", Lines().Select(l => $"{l.Kind}: {l.Text}{(l.View is VisualElement { IsEnabled: false } ? " (disabled)" : "")}")
+                .Prepend((Popups.FirstOrDefault() as Element ?? Phone.CurrentPage)?.GetType().Name ?? "nothing")));
+
+        static IEnumerable<(Element View, string Kind, string Text)> Lines()
         {
-            var text = new StringBuilder((Popups.FirstOrDefault() as Element ?? Phone.CurrentPage)?.GetType().Name ?? "nothing").AppendLine();
             int entry = 0;
             foreach (var element in Screen())
             {
-                var line = element switch
+                switch (element)
                 {
-                    Label label => label.Text is { Length: > 0 } ? "label: " + label.Text : null,
-                    Button button => "button: " + button.Text + (button.IsEnabled ? "" : " (disabled)"),
-                    Entry e => $"entry {++entry}: {e.Text}",
-                    RadioButton radio => $"radio ({(radio.IsChecked ? "x" : " ")}) {Text(radio)}",
-                    CheckBox box => $"check [{(box.IsChecked ? "x" : " ")}] {Text(box)}",
-                    Stepper stepper => $"stepper: {stepper.Value} ({stepper.Minimum} to {stepper.Maximum})",
-                    Picker picker => $"picker: {picker.SelectedItem ?? picker.Title} [{string.Join(" | ", picker.Items)}]",
-                    CollectionView list => string.Join(Environment.NewLine + "  ", Items(list).Select(b => "item: " + b.Text)),
-                    View view when Text(view) is { } name => "icon: " + name,
-                    _ => null,
-                };
-                if (!string.IsNullOrEmpty(line))
-                    text.Append("  ").AppendLine(line);
+                    case Label { Text.Length: > 0 } label: yield return (label, "label", label.Text); break;
+                    case Label: break;
+                    case Button button: yield return (button, "button", button.Text); break;
+                    case Entry e: yield return (e, "entry " + ++entry, e.Text); break;
+                    case RadioButton radio: yield return (radio, "radio", $"({(radio.IsChecked ? "x" : " ")}) {Text(radio)}"); break;
+                    case CheckBox box: yield return (box, "check", $"[{(box.IsChecked ? "x" : " ")}] {Text(box)}"); break;
+                    case Stepper stepper: yield return (stepper, "stepper", $"{stepper.Value} ({stepper.Minimum} to {stepper.Maximum})"); break;
+                    case Picker picker:
+                        yield return (picker, "picker", (picker.SelectedItem ?? picker.Title)?.ToString() ?? "");
+                        foreach (var item in picker.Items)
+                            yield return (picker, "item", item);
+                        break;
+                    case CollectionView list:
+                        foreach (var item in Items(list))
+                            yield return (item, "item", item.Text);
+                        break;
+                    case View view when Text(view) is { } name: yield return (view, "icon", name); break;
+                }
             }
-            return text.ToString().TrimEnd();
-        });
+        }
     }
 }
