@@ -3,7 +3,6 @@
 // hardware Back button, and a QR code held in front of the camera. Each acts on the UI thread; a touch
 // that finds nothing showing its text throws InvalidOperationException.
 using System.Reflection;
-using System.Text;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
