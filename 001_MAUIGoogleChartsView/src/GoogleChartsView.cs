@@ -120,7 +120,7 @@ namespace MAUI.GoogleChartsView
         {
             if (bindable is GoogleChartsView chartView)
             {
-                chartView.ZoomEnabled = (bool)newValue;
+                chartView.EnableZoom((bool)newValue);
             }
         }
         
@@ -158,7 +158,8 @@ namespace MAUI.GoogleChartsView
 
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            RefreshChart();
+            // The timer ticks on a pool thread; the web view's page is set on the UI thread.
+            Dispatcher.Dispatch(RefreshChart);
         }
 
         /// <summary>

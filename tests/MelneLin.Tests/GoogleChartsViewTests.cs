@@ -1,4 +1,6 @@
+using System.Reflection;
 using MAUI.GoogleChartsView;
+using StandIn;
 
 namespace MelneLin.Tests;
 
@@ -31,5 +33,32 @@ public class GoogleChartsViewTests
         chart.ChartType = null!;
         chart.RenderChart();
         Assert.Same(page, chart.Source);
+    }
+
+    [Fact]
+    public void ZoomEnabled_runs_the_zoom_script_in_the_page()
+    {
+        var chart = new GoogleChartsView();
+        var scripts = new List<string>();
+        ((IWebViewController)chart).EvalRequested += (_, e) => scripts.Add(e.Script);
+
+        chart.ZoomEnabled = false;
+        chart.ZoomEnabled = true;
+        Assert.Equal(new[] { "document.body.style.zoom = 'normal';", "document.body.style.zoom = 1;" }, scripts);
+    }
+
+    [Fact]
+    public async Task Auto_refresh_reloads_the_page_on_the_UI_thread()
+    {
+        Phone.Boot();
+        var chart = UiThread.Run(() => new GoogleChartsView { ChartType = "PieChart", Data = new { cols = Array.Empty<object>() } });
+        var reloaded = new TaskCompletionSource<bool>();
+        chart.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(WebView.Source)) reloaded.TrySetResult(UiThread.IsCurrent); };
+
+        chart.StartAutoRefresh();
+        // The interval is whole minutes: the test has its timer tick now.
+        ((System.Timers.Timer)typeof(GoogleChartsView).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(chart)!).Interval = 10;
+        try { Assert.True(await reloaded.Task.WaitAsync(TimeSpan.FromSeconds(10))); }
+        finally { chart.StopAutoRefresh(); }
     }
 }
