@@ -56,9 +56,10 @@ namespace Android.Bluetooth
         }
 
         /// <summary>Scans: each device in range is broadcast with ActionFound, then ActionDiscoveryFinished.</summary>
+        /// <summary>False when Bluetooth is off or, before Android 12, the app lacks the location permission.</summary>
         public bool StartDiscovery()
         {
-            if (!IsEnabled) return false;
+            if (!IsEnabled || (PhoneSettings.SdkLevel < 31 && PhoneSettings.RefusePermissions)) return false;
             var cts = new CancellationTokenSource();
             lock (_lock) { _discovery?.Cancel(); _discovery = cts; }
             _ = Task.Run(async () =>

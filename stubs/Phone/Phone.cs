@@ -2,6 +2,7 @@
 // Phone.Launch starts the app as Android does (UI thread, MainApplication, CreateMauiApp,
 // MainActivity.OnCreate) and no more; PhoneSettings are the phone's settings (environment
 // variables, overridable in-process); PhoneLog records what the phone showed and prints each line.
+using System.Globalization;
 using System.Reflection;
 using Android.Runtime;
 using Microsoft.Maui;
@@ -63,6 +64,9 @@ namespace StandIn
             Stop();
             s_ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
             PhoneEssentials.AppAssembly = typeof(TApplication).Assembly;
+            // The phone's language and region: every thread that sets no culture of its own follows it.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
+                PhoneSettings.Locale is { } locale ? new CultureInfo(locale) : null;
             return UiThread.Run(() =>
             {
                 PhoneLog.Add("app", "launching " + typeof(TApplication).Assembly.GetName().Name);
@@ -157,6 +161,8 @@ namespace StandIn
         public static int BatteryLevel { get; set; }
         /// <summary>Bluetooth is off when the phone is switched on (PHONE_BLUETOOTH_OFF=1).</summary>
         public static bool BluetoothOff { get; set; }
+        /// <summary>The phone's language and region, such as ar-SA (PHONE_LOCALE; unset: this machine's).</summary>
+        public static string? Locale { get; set; }
 
         public static void Reset()
         {
@@ -169,6 +175,7 @@ namespace StandIn
             ReelSilentToBattery = Flag("PHONE_REEL_SILENT_BATTERY");
             BatteryLevel = int.TryParse(Env("PHONE_BATTERY_LEVEL"), out var level) ? level : 80;
             BluetoothOff = Flag("PHONE_BLUETOOTH_OFF");
+            Locale = Env("PHONE_LOCALE");
         }
 
         static string? Env(string name) => System.Environment.GetEnvironmentVariable(name) is { Length: > 0 } v ? v : null;

@@ -81,13 +81,13 @@ namespace StandIn
         /// <summary>Taps the view (its tap gesture).</summary>
         public static void TapView(View view) => UiThread.Run(() => Tap(view, TapGesture(view)!));
 
-        /// <summary>Holds down the button or list item showing <paramref name="text"/> for two seconds: a long press.</summary>
+        /// <summary>Holds down the button or list item showing <paramref name="text"/> for two seconds: a long press. As on Android, the release also clicks it.</summary>
         public static async Task HoldAsync(string text)
         {
             var button = UiThread.Run(() => Lines().Select(l => l.View).OfType<Button>().FirstOrDefault(b => b.IsEnabled && b.Text == text)) ?? throw NothingShowing(text);
             UiThread.Run(button.SendPressed);
             await Task.Delay(TimeSpan.FromSeconds(2));
-            UiThread.Run(button.SendReleased);
+            UiThread.Run(() => { button.SendReleased(); button.SendClicked(); });
         }
 
         /// <summary>The entries on screen, numbered from 1 in <see cref="Show"/>.</summary>

@@ -70,6 +70,20 @@ public class BatteryProbeTests
     }
 
     [Fact]
+    public async Task On_an_Arabic_phone_the_probe_check_shows_the_sign_after_each_reading_and_their_stability()
+    {
+        await StartConnected(() => { PhoneSettings.Locale = "ar-SA"; Probe.Profile = _ => (1250, -500); });
+        await Connected();
+
+        await Options(AppResources.probe);
+        await Phone.WaitForPage<ProbeCheckPage>();
+        await Until(() => ProbeTexts().Contains(0.0.ToString("F3")), "the A stability, over 20 readings");
+        Assert.Contains(25.0.ToString("0.00") + "+", ProbeTexts());
+        Assert.Contains((-10.0).ToString("0.00"), ProbeTexts());
+        Assert.Empty(PhoneLog.OfKind("alert"));
+    }
+
+    [Fact]
     public async Task A_silent_reel_times_out_to_BasePage_and_the_probe_check_without_a_connection_alerts()
     {
         await StartConnected(() => PhoneSettings.ReelSilentToBattery = true);
@@ -78,7 +92,11 @@ public class BatteryProbeTests
         await Options(AppResources.battery);
         await PhoneLog.WaitFor("alert", AppResources.Bluetooth_comms_timed_out);
         await Until(() => BasePagesShown() == 2 && Phone.CurrentPage is BasePage, "a new BasePage");
-        Ui(() => Popups.ToList().ForEach(p => p.Close())); // the user taps beside the options popup the wait left open
+        // The wait has ended: the options popup is closed and the battery popup says the reel did not answer.
+        await Until(() => Popups.SingleOrDefault() is ShowBatteryPopup, "only the battery popup");
+        Assert.Contains(string.Format(AppResources.reel, AppResources.not_connected), Ui(() => Screen().OfType<Label>().Select(l => l.Text.Replace('\n', ' ')).ToList()));
+        Tap(AppResources.ok);
+        await Until(() => !Popups.Any(), "the popups closed");
 
         Tap("🟢");
         await Until(() => Status == AppResources.disconnected, "disconnected");

@@ -91,6 +91,13 @@ public class BluetoothTests
         await Connected();
         await Until(() => BluetoothReelInfo.SerialNumber == Probe.Serial, "the probe read again");
         Assert.Contains("SN-AFTER-RECONNECT", await AboutValues());
+
+        // Location refused: Android 11 will not start discovery, and the list shows the bonded reel.
+        Tap("navigation_cancel_dark");
+        await Phone.WaitForPage<BasePage>();
+        PhoneSettings.RefusePermissions = true;
+        Tap("🔍");
+        await Until(() => Screen().OfType<Label>().Any(l => l.Text == Phone.BondedName), Phone.BondedName + " in the device list");
     }
 
     [Fact]

@@ -51,6 +51,25 @@ public class CorrectedTests
         await Until(() => !new DataHandling().IsFileBookmarked(Name), "no bookmark left");
     }
 
+    [Fact]
+    public async Task On_an_Arabic_phone_a_survey_steps_through_its_half_metre_depths_and_a_corrected_reading_reads_it_back()
+    {
+        // ar-SA writes 0.5 as "0٫5" and signs with a direction mark: depths and readings go through its own format.
+        await StartSurveyAsync(locale: "ar-SA");
+        await SurveyBothFacesAsync();
+        var rows = File.ReadAllLines(DuxPath);
+        var survey = Array.FindLastIndex(rows, l => l.StartsWith("Survey,"));
+        Assert.Equal(new[] { 0.5, 1.0, 1.5 }.Select(d => Row(d, true, true)), rows.Skip(survey + 1));
+
+        Probe.Profile = d => d == 1.0 ? (1500, -700) : Probe.DefaultProfile(d);
+        Probe.Turn();
+        Probe.LowerTo(1.0);
+        await OpenTableAsync();
+        await CorrectAsync("1", AppResources.corrected_0);
+        rows[survey + 2] = Replace(rows[survey + 2], 1, "1500", 3, "-700");
+        await UntilRowsAsync(rows, survey);
+    }
+
     static async Task OpenTableAsync()
     {
         Tap(AppResources.view_data);

@@ -2,6 +2,7 @@ using MelneLin.Helper;
 using MelneLin.MVVM.Views;
 using MelneLin.Resources.String;
 using StandIn;
+using ZXing.Net.Maui.Controls;
 using static MelneLin.Tests.PhoneApp;
 
 namespace MelneLin.Tests;
@@ -64,6 +65,9 @@ public class InclinometerTests
         {
             Write("Bad-I1", Installation);
             Write("Bad-I10", "Installation,Bad,I10,,400,0.5,3,0.5,,,,,,,Yards,cm");
+            // From the top at 0 m: four rows, 0 to 1.5 m.
+            Write("Top-I0", Installation.Replace("North,I1", "Top,I0").Replace(",0.5,1.5,", ",0,1.5,") + "\n"
+                + Survey.Replace(",0.5,1.5,", ",0,1.5,").Replace(",3,,", ",4,,").Replace("\n0.5,", "\n0,9,-9,19,-19\n0.5,"));
         });
         Tap(AppResources.survey);
         await Phone.WaitForPage<InclinometerListPage>();
@@ -76,6 +80,8 @@ public class InclinometerTests
         // Bad-I10 also contains "Bad-I1": the valid one is checked itself and goes on to the survey.
         Tap("Bad-I1");
         await PhoneLog.WaitFor("toast", AppResources.communication_error);
+        Tap("Top-I0");
+        await Until(() => PhoneLog.OfKind("toast").Count == 2, "Top-I0 accepted too");
         Assert.Single(PhoneLog.OfKind("alert"));
     }
 
@@ -94,6 +100,8 @@ public class InclinometerTests
         await HoldAsync("South-I2");
         await PhoneLog.WaitFor("alert", string.Format(AppResources.survey_bookmark_clear, "South-I2"));
         Assert.IsType<InclinometerListPage>(Phone.CurrentPage);
+        // The release's click does not open the file as a tap would (no connection: a toast).
+        Assert.Empty(PhoneLog.OfKind("toast"));
 
         await HoldAsync("North-I1");
         await Phone.WaitForPage<AddInclinometerPage>();
@@ -115,9 +123,11 @@ public class InclinometerTests
     {
         await StartAsync();
 
-        await Scan("Installation,Quarry,Q7");
+        await Scan("Installation,Quarry,Q7", frames: 2);
         await PhoneLog.WaitFor("alert", AppResources.invalid_qr_code);
         await Phone.WaitForPage<BasePage>();
+        await Task.Delay(300);
+        Assert.Single(PhoneLog.OfKind("alert"));
 
         const string code = "Installation,Quarry,Q7,East wall,90,0.5,5,0.5,,,,,,,Metres,mm";
         await Scan(code);
@@ -157,14 +167,25 @@ public class InclinometerTests
         Assert.IsType<AddInclinometerPage>(Phone.CurrentPage);
     }
 
-    /// <summary>Options, scan, and the camera sees the code as a QR picture.</summary>
-    static async Task Scan(string text)
+    /// <summary>Options, scan, and the camera sees the code as a QR picture (in that many frames, all while the UI thread is still busy).</summary>
+    static async Task Scan(string text, int frames = 1)
     {
         Tap("ic_action_overflow_dark");
         await Until(() => Popups.Any(), "the options");
         Tap(AppResources.scan);
         await Phone.WaitForPage<ScanQRCodePage>();
-        Assert.True(await ScanAsync(text));
+        if (frames == 1)
+        {
+            Assert.True(await ScanAsync(text));
+            return;
+        }
+        var camera = Ui(() => Find<CameraBarcodeReaderView>());
+        var picture = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
+        var busy = new TaskCompletionSource();
+        UiThread.Post(() => busy.Task.Wait());
+        var seen = await Task.WhenAll(Enumerable.Range(0, frames).Select(_ => camera.SeeAsync(picture.Pixels, picture.Width, picture.Height)));
+        busy.SetResult();
+        Assert.All(seen, Assert.True);
     }
 
     static string DataFile(string name) => Path.Combine(PhoneSettings.DownloadsFolder, "MelneLin", "Inclinometers", name + ".dux");

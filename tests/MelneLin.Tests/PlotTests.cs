@@ -36,7 +36,7 @@ public class PlotTests
         {
             lines.Add($"Survey,{Label(s)},0,2,,{setup},{depthUnit},{displayUnit},2,,{Label(s)},0");
             for (int row = 0; row < 2; row++)
-                lines.Add($"{((row + 1) * interval).ToString(CultureInfo.InvariantCulture)},{string.Join(",", Surveys[s][row])}");
+                lines.Add($"{((row + 1) * interval).ToString(CultureInfo.InvariantCulture)},{string.Join(",", Surveys[s][row].Select(v => v.ToString(CultureInfo.InvariantCulture)))}");
         }
         var folder = Path.Combine(PhoneSettings.DownloadsFolder, "MelneLin", "Inclinometers");
         Directory.CreateDirectory(folder);
@@ -76,12 +76,14 @@ public class PlotTests
     }
 
     [Theory]
-    [InlineData("Metres", "mm", 0.5, Unit.Millimeter, 2)]
-    [InlineData("Feet", "in", 2.0, Unit.Inch, 3)]
+    [InlineData("Metres", "mm", 0.5, Unit.Millimeter, 2, null)]
+    [InlineData("Feet", "in", 2.0, Unit.Inch, 3, null)]
+    // Arabic signs numbers with a direction mark, so the file's "-100" reads only in its own (invariant) culture.
+    [InlineData("Metres", "mm", 0.5, Unit.Millimeter, 2, "ar-SA")]
     public async Task Each_plot_and_the_table_show_the_surveys_in_the_inclinometers_unit(
-        string depthUnit, string displayUnit, double interval, Unit unit, int decimals)
+        string depthUnit, string displayUnit, double interval, Unit unit, int decimals, string? locale)
     {
-        await StartAsync(() => WriteDux("Incl", depthUnit, displayUnit, interval, 3));
+        await StartAsync(() => { PhoneSettings.Locale = locale; WriteDux("Incl", depthUnit, displayUnit, interval, 3); });
         await OpenPlotsAsync("Site-Incl");
 
         double F(double native) => ConvertAndFormatFromDigiNative(native, interval, unit, 6);
@@ -123,7 +125,10 @@ public class PlotTests
         await Phone.WaitForPage<PlotViewDataPage>();
         await Until(() => Screen().OfType<Label>().Any(l => l.ClassId != null), "the table");
         var format = "0." + new string('0', decimals);
-        string Shown(double v) => v > 0 ? "+" + v.ToString(format) : v.ToString(format);
+        // ar-SA shows en-US digits with the sign after them.
+        var en = CultureInfo.GetCultureInfo("en-US");
+        string Shown(double v) => locale == "ar-SA" ? v.ToString(format, en).TrimStart('-') + (v > 0 ? "+" : "-")
+            : v > 0 ? "+" + v.ToString(format) : v.ToString(format);
         Assert.Contains(string.Format(AppResources.survey_data, "Site-Incl", Label(2)), Ui(() => Screen().OfType<Label>().Select(l => l.Text).ToList()));
         foreach (var row in Enumerable.Reverse(Rows(2)))
         {

@@ -152,6 +152,8 @@ public class SettingsTests
         await PhoneLog.WaitFor("toast", AppResources.tap_lockout_limit);
         Assert.Equal("999", tapLockout.Text);
         Assert.Equal(Colors.Red, tapLockout.TextColor);
+        Type(tapLockout, "5");
+        Assert.Equal(Colors.Black, Ui(() => tapLockout.TextColor));
 
         Tap(AppResources.restore_defaults);
         Assert.Equal(new[] { "0.01", "0.25", "2", "3" }, Entries().Select(e => e.Text));

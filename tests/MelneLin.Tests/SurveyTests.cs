@@ -54,6 +54,8 @@ public class SurveyTests
         await StartSurveyAsync();
         await PressAsync(AppResources.start_0_pass);
         await WaitButton(AppResources.tap);
+        // 1080 px at density 2.625 is 411 units wide: a phone, not a tablet, so the smaller reading font.
+        Assert.Equal(30, Find<Button>(b => b.StyleId == "surveyDepthButton").FontSize);
         Tap(AppResources.mm);
         var (a, _) = Probe.Profile(1.5);
         await Until(() => Screen().OfType<Label>().Any(l => l.Text == "+" + a), "the reading in digi metric");
@@ -159,11 +161,12 @@ public class SurveyTests
 
     static async Task<string[]> BookmarkRowsAsync() => (await new DataHandling().GetBookmarkDataAsync(Name))[2..];
 
-    /// <summary>Reconnected, short lockouts (and the active user) set, Quarry-IN1 saved, the probe at the bottom, the survey page open.</summary>
-    internal static async Task StartSurveyAsync(string? user = null)
+    /// <summary>Reconnected, short lockouts (and the active user, the phone's locale) set, Quarry-IN1 saved, the probe at the bottom, the survey page open.</summary>
+    internal static async Task StartSurveyAsync(string? user = null, string? locale = null)
     {
         await StartAsync(() =>
         {
+            PhoneSettings.Locale = locale;
             BluetoothMemory.SaveLastDeviceAddress(Phone.BondedAddress);
             BluetoothMemory.SaveLastDeviceName(Phone.BondedName);
         });

@@ -148,12 +148,15 @@ public static class ConstantsHelpers
     // Any other unit has factor 0, so it converts to 0.
 
     /// <summary>
-    /// Converts a native reading, given as text in the current culture, to the unit, rounded to
-    /// the given decimals.
+    /// Converts a native reading, given as text in the current culture or, as the probe and the
+    /// .dux files write it, in the invariant culture, to the unit, rounded to the given decimals.
     /// </summary>
     public static double ConvertAndFormatFromDigiNative(string value, double interval, Unit unit, int decimals)
     {
-        return ConvertAndFormatFromDigiNative(double.Parse(value, NumberStyles.Any, CultureInfo.CurrentCulture), interval, unit, decimals);
+        // Arabic cultures sign numbers with a direction mark, so "-120" only parses invariant.
+        double number = double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out double parsed)
+            ? parsed : double.Parse(value, NumberStyles.Any, CultureInfo.InvariantCulture);
+        return ConvertAndFormatFromDigiNative(number, interval, unit, decimals);
     }
 
     public static double ConvertAndFormatFromDigiNative(double value, double interval, Unit unit, int decimals)

@@ -8,12 +8,11 @@ public class DeviceHelper
     private const int tabletThresholdWidth = 600;
 
     /// <summary>
-    /// Width is the raw pixel count, not density-independent units, so high-density phones can come
-    /// out as Large.
+    /// The threshold is in density-independent units, so the width is compared in them too.
     /// </summary>
     public static DeviceDisplayType GetDeviceType()
     {
-        var screenWidth = DeviceDisplay.MainDisplayInfo.Width;
+        var screenWidth = GetDisplayWidth();
 
         // Determine the device type (e.g., based on width)
         if (screenWidth < tabletThresholdWidth)

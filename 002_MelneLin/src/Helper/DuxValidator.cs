@@ -65,7 +65,7 @@ public static class DuxValidator
                 if (!TryParseDoubleFlexible(fields[5], "Top Depth", i + 1, errors, out double topDepth)) return errors;
                 if (!TryParseDoubleFlexible(fields[6], "Bottom Depth", i + 1, errors, out double bottomDepth)) return errors;
                 if (!TryParseDoubleFlexible(fields[7], "Interval", i + 1, errors, out double interval)) return errors;
-                // Interval must be nonzero, yet it plays no part in the data line count below.
+                // Interval must be nonzero: the data line count below divides by it.
                 if (interval == 0)
                 {
                     errors.Add($"Line {i + 1}: Interval must not be zero.");
@@ -140,10 +140,9 @@ public static class DuxValidator
                     errors.Add("Cannot validate survey: no valid Installation header found first.");
                     return errors;
                 }
-                // The expected data line count is Bottom Depth divided by Top Depth, not by
-                // Interval; for example 30 / 0.5 gives 60 lines. A Top Depth of zero gives an
-                // infinite or NaN quotient, and the int cast of that is not a usable count.
-                int expected = (int)Math.Round(referenceBottomDepth.Value / referenceTopDepth.Value);
+                // One data line per depth from Top to Bottom Depth every Interval; for example
+                // 0.5 to 30 every 0.5 gives 60 lines, and 0 to 30 every 0.5 gives 61.
+                int expected = (int)Math.Round((referenceBottomDepth.Value - referenceTopDepth.Value) / referenceInterval.Value) + 1;
                 string[] fields = line.Split(',').Select(f => f.Trim()).ToArray();
                 if (fields.Length != 15)
                 {

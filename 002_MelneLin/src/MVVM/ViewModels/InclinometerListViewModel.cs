@@ -96,7 +96,7 @@ namespace MelneLin.MVVM.ViewModels
             {
                 if (_plotData)
                 {
-                    // GetCurrData sets _hasData; the flag is read only after a 200 ms pause.
+                    // GetCurrData sets _hasData and is awaited, so the flag is set before it is read.
                     await Task.Run(() => GetCurrData(duxFilename));
                     await Task.Delay(200);
 
@@ -188,7 +188,7 @@ namespace MelneLin.MVVM.ViewModels
         /// Null or empty file content counts as no readings. Any exception from reading also leaves
         /// _hasData false.
         /// </summary>
-        public async void GetCurrData(string filename)
+        public async Task GetCurrData(string filename)
         {
             try
             {

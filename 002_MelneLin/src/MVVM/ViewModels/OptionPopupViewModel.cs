@@ -129,13 +129,14 @@ namespace MelneLin.MVVM.ViewModels
             {
                 await _bluetoothManager.SendAsync(command);
 
-                // On timeout an alert is shown and navigation starts, but the method still awaits
-                // the same task, so it only returns if a terminated reply arrives later.
+                // On timeout an alert is shown, navigation starts and the wait ends with a
+                // TimeoutException for the caller.
                 var finished = await Task.WhenAny(tcs.Task, Task.Delay(timeout));
                 if (finished != tcs.Task)
                 {
                     ConstantsHelpers.ShowMessageAlert(AppResources.Bluetooth_comms_timed_out);
                     ConstantsHelpers.NavigateToAnotherPage(new BasePage(), _contentPage.Navigation);
+                    throw new TimeoutException($"No complete response within {timeout.TotalSeconds}s");
                 }
                 return await tcs.Task;
             }

@@ -568,13 +568,13 @@ public partial class PlotChangeIntialViewModel : ObservableObject
             // Short or unparsable rows are skipped silently, so the list can hold fewer rows than
             // the file has.
             if (values.Length < 5) continue;
-            // Depth is parsed with the invariant culture, but the four readings use the device
-            // culture. A comma decimal separator would also clash with the comma field split.
+            // The depth and the four readings are parsed with the invariant culture the file is
+            // written in, whatever the device culture.
             if (!double.TryParse(values[0], NumberStyles.Any, CultureInfo.InvariantCulture, out var Depth)) continue;
-            if (!double.TryParse(values[1], out var A0Value)) continue;
-            if (!double.TryParse(values[2], out var A180Value)) continue;
-            if (!double.TryParse(values[3], out var B0Value)) continue;
-            if (!double.TryParse(values[4], out var B180Value)) continue;
+            if (!double.TryParse(values[1], NumberStyles.Any, CultureInfo.InvariantCulture, out var A0Value)) continue;
+            if (!double.TryParse(values[2], NumberStyles.Any, CultureInfo.InvariantCulture, out var A180Value)) continue;
+            if (!double.TryParse(values[3], NumberStyles.Any, CultureInfo.InvariantCulture, out var B0Value)) continue;
+            if (!double.TryParse(values[4], NumberStyles.Any, CultureInfo.InvariantCulture, out var B180Value)) continue;
 
 
             var resultPoint = new ViewData

@@ -549,13 +549,13 @@ public partial class PlotChangeLastViewModel : ObservableObject
             // Rows with fewer than five fields are skipped rather than failing the whole survey.
             if (parts.Length < 5) continue;
 
-            // Depth is parsed with the invariant culture. The four readings use the current
-            // culture, so a row whose numbers do not parse is skipped.
+            // The depth and the four readings are parsed with the invariant culture the file is
+            // written in, so a row whose numbers do not parse is skipped.
             if (double.TryParse(parts[0], NumberStyles.Any, CultureInfo.InvariantCulture, out var depth) &&
-                double.TryParse(parts[1], out var a0) &&
-                double.TryParse(parts[2], out var a180) &&
-                double.TryParse(parts[3], out var b0) &&
-                double.TryParse(parts[4], out var b180))
+                double.TryParse(parts[1], NumberStyles.Any, CultureInfo.InvariantCulture, out var a0) &&
+                double.TryParse(parts[2], NumberStyles.Any, CultureInfo.InvariantCulture, out var a180) &&
+                double.TryParse(parts[3], NumberStyles.Any, CultureInfo.InvariantCulture, out var b0) &&
+                double.TryParse(parts[4], NumberStyles.Any, CultureInfo.InvariantCulture, out var b180))
             {
                 resultList.Add(new ViewData
                 {

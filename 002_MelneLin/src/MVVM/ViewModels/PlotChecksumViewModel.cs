@@ -379,14 +379,14 @@ namespace MelneLin.MVVM.ViewModels
             {
                 var parts = reversedCsv[i].Split(',', StringSplitOptions.TrimEntries);
                 // Rows with fewer than five fields or any unparsable number are dropped silently.
-                // Depth is parsed with the invariant culture, while the four readings use the
-                // current culture.
+                // The depth and the four readings are parsed with the invariant culture the file
+                // is written in.
                 if (parts.Length >= 5 &&
                     double.TryParse(parts[0], NumberStyles.Any, CultureInfo.InvariantCulture, out double depth) &&
-                    double.TryParse(parts[1], out double a0) &&
-                    double.TryParse(parts[2], out double a180) &&
-                    double.TryParse(parts[3], out double b0) &&
-                    double.TryParse(parts[4], out double b180))
+                    double.TryParse(parts[1], NumberStyles.Any, CultureInfo.InvariantCulture, out double a0) &&
+                    double.TryParse(parts[2], NumberStyles.Any, CultureInfo.InvariantCulture, out double a180) &&
+                    double.TryParse(parts[3], NumberStyles.Any, CultureInfo.InvariantCulture, out double b0) &&
+                    double.TryParse(parts[4], NumberStyles.Any, CultureInfo.InvariantCulture, out double b180))
                 {
                     resultList.Add(new ViewData
                     {

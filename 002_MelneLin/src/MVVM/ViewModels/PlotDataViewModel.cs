@@ -107,7 +107,7 @@ namespace MelneLin.MVVM.ViewModels
 			{
 				// File parsing runs on a thread-pool thread so the UI stays responsive while the
 				// file loads.
-				await Task.Run(async () =>
+				return await Task.Run(async () =>
 				{
 					String failedCell = await _dataHandling.GetInclinometerFileDataAsync(_fileName, 0);
 
@@ -118,8 +118,6 @@ namespace MelneLin.MVVM.ViewModels
 					}
 					return true;
 				});
-
-				return true;
 			}
 			catch (Exception ex)
 			{

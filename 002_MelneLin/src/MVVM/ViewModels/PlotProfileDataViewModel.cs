@@ -452,15 +452,14 @@ public partial class PlotProfileDataViewModel : ObservableObject
         {
             var cols = lines[line].Split(',', StringSplitOptions.TrimEntries);
 
-            // Depth is parsed with the invariant culture, but the four readings use the device
-            // culture. On a comma-decimal locale, readings written with a dot decimal can fail to
-            // parse or come out scaled.
+            // The depth and the four readings are parsed with the invariant culture the file is
+            // written in, whatever the device culture.
             if (cols.Length >= 5 &&
                 double.TryParse(cols[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var depth) &&
-                double.TryParse(cols[1], out var a0) &&
-                double.TryParse(cols[2], out var a180) &&
-                double.TryParse(cols[3], out var b0) &&
-                double.TryParse(cols[4], out var b180))
+                double.TryParse(cols[1], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var a0) &&
+                double.TryParse(cols[2], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var a180) &&
+                double.TryParse(cols[3], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var b0) &&
+                double.TryParse(cols[4], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var b180))
             {
                 resultList.Add(new ViewData
                 {

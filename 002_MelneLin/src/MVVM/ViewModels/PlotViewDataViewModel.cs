@@ -70,11 +70,10 @@ namespace MelneLin.MVVM.ViewModels
 
                 await Task.Run(() =>
                 {
-                    GetData();
+                    return GetData();
                 });
-                // The unit is loaded before GetData converts the readings. GetData is async void,
-                // so its awaited Task.Run returns as soon as the loader reaches its first await.
-                // This pause is what gives _viewDatas time to fill before it is read below.
+                // The unit is loaded before GetData converts the readings, and GetData is awaited,
+                // so _viewDatas is full when it is read below; a read error lands in the catch.
                 await Task.Delay(500);
                 Color colorWhite = Colors.White;
                 Color colorBlack = Colors.Black;
@@ -514,7 +513,7 @@ namespace MelneLin.MVVM.ViewModels
             return result + decimalPart;
         }
       
-        private async void GetData()
+        private async Task GetData()
         {
            
             try

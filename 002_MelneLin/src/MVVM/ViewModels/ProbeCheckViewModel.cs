@@ -320,8 +320,11 @@ namespace MelneLin.MVVM.ViewModels
                             string formattedA = ConvertAndFormatFromDigiNative(inputA);
                             string formattedB = ConvertAndFormatFromDigiNative(inputB);
 
-                            double x = Convert.ToDouble(formattedA);
-                            double y = Convert.ToDouble(formattedB);
+                            // Arabic puts the '+' after the number, where parsing does not
+                            // take it. Only mm and inch values, the ones the stability uses,
+                            // read back in every culture.
+                            double.TryParse(formattedA.TrimEnd('+'), out double x);
+                            double.TryParse(formattedB.TrimEnd('+'), out double y);
 
                             buffer.Add((x, y));
                             // Keeps only the newest BufferSize (20) pairs, so the stability

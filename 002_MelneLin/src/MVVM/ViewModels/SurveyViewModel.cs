@@ -716,8 +716,8 @@ public partial class SurveyViewModel : ObservableObject
             string formattedB = ConvertAndFormatFromDigiNative(bData);
 
             // Convert back to double if needed
-            double finalReadingA = Convert.ToDouble(formattedA);
-            double finalReadingB = Convert.ToDouble(formattedB);
+            double finalReadingA = ParseFormattedReading(formattedA);
+            double finalReadingB = ParseFormattedReading(formattedB);
 
             // Add to buffer for processing
             buffer.Add((finalReadingA, finalReadingB));
@@ -1190,8 +1190,9 @@ public partial class SurveyViewModel : ObservableObject
                                 ReadingB = AppResources.Unstable_Sensor;
                             });
                             SurveyStatus.SetCurrentMode(SurveyStatus.SurveyStatusMode.Wait180);
-                            // Unlike the 0 pass, this skips the lockout and the depth step and
-                            // goes straight to the next frame.
+                            // Nothing is stored: the lockout and the depth step are skipped and
+                            // the next frame is read at the same depth.
+                            _isSaving = false;
                             continue;
                         }
                         
@@ -1479,10 +1480,20 @@ public partial class SurveyViewModel : ObservableObject
         [RelayCommand]
         public async Task OnSurveyPageAppearing()
         {
-            // Corrected mode skips normal loading and starts polling right away.
+            // Corrected mode skips normal loading and starts polling right away. A survey file that
+            // does not read back ends it with the error before any polling starts.
             if (_showCorrectedMode)
                 {
-                    await StartCorrectedMode();
+                    try
+                    {
+                        await StartCorrectedMode();
+                    }
+                    catch (Exception ex)
+                    {
+                        ConstantsHelpers.ShowMessageAlert(ex.Message, AppResources.ok, AppResources.error);
+                        ConstantsHelpers.NavigateToAnotherPage(new BasePage(),_handle.Navigation);
+                        return;
+                    }
                     ButtonClicked();
                 }
                 else
@@ -1578,10 +1589,10 @@ public partial class SurveyViewModel : ObservableObject
                             _dataSet[depth]._a180Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[2] = parts[2]==string.Empty?"0":parts[2]));
                             _dataSet[depth]._b0Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[3] = parts[3]==string.Empty?"0":parts[3]));
                             _dataSet[depth]._b180Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[4] = parts[4]==string.Empty?"0":parts[4]));
-                            _dataSet[depth]._a0NativeData = Convert.ToInt32(parts[1]= parts[1]==string.Empty?"0":parts[1]);
-                            _dataSet[depth]._a180NativeData = Convert.ToInt32(parts[2] = parts[2]==string.Empty?"0":parts[2]);
-                            _dataSet[depth]._b0NativeData = Convert.ToInt32(parts[3] = parts[3]==string.Empty?"0":parts[3]);
-                            _dataSet[depth]._b180NativeData = Convert.ToInt32(parts[4] = parts[4]==string.Empty?"0":parts[4]);
+                            _dataSet[depth]._a0NativeData = Convert.ToInt32(parts[1]= parts[1]==string.Empty?"0":parts[1], CultureInfo.InvariantCulture);
+                            _dataSet[depth]._a180NativeData = Convert.ToInt32(parts[2] = parts[2]==string.Empty?"0":parts[2], CultureInfo.InvariantCulture);
+                            _dataSet[depth]._b0NativeData = Convert.ToInt32(parts[3] = parts[3]==string.Empty?"0":parts[3], CultureInfo.InvariantCulture);
+                            _dataSet[depth]._b180NativeData = Convert.ToInt32(parts[4] = parts[4]==string.Empty?"0":parts[4], CultureInfo.InvariantCulture);
                         }
                     }
 
@@ -1775,8 +1786,8 @@ public partial class SurveyViewModel : ObservableObject
                 string formattedB = ConvertAndFormatFromDigiNative(bData);
 
                 // Convert back to double if needed
-                double finalReadingA = Convert.ToDouble(formattedA);
-                double finalReadingB = Convert.ToDouble(formattedB);
+                double finalReadingA = ParseFormattedReading(formattedA);
+                double finalReadingB = ParseFormattedReading(formattedB);
 
                 // Add to buffer for processing
                 buffer.Add((finalReadingA, finalReadingB));
@@ -2285,15 +2296,16 @@ public partial class SurveyViewModel : ObservableObject
         }
 
         /// <summary>
-        /// Moves one interval up the hole. The value goes through a string round trip; decimal
-        /// parsing of that text keeps StepperValue matching the label shown.
+        /// Moves one interval up the hole. The value goes through a string round trip in the
+        /// current culture; parsing that text keeps _depth and StepperValue matching the label
+        /// shown.
         /// </summary>
         private void DecrementDepth()
         {
             LastRecordedDepth = ActiveDepth;
             var decrementValue = (_depth - (StepperInterval)).ToString();
             ActiveDepth=decrementValue;
-            _depth=ConvertToDouble(ActiveDepth);
+            _depth=double.Parse(ActiveDepth);
             decimal.TryParse(ActiveDepth,out var depth);
             StepperValue=(double)depth;
 
@@ -2314,7 +2326,7 @@ public partial class SurveyViewModel : ObservableObject
         {
             var incrementValue = (_depth + (StepperInterval)).ToString();
             ActiveDepth = incrementValue;
-            _depth=ConvertToDouble(ActiveDepth);
+            _depth=double.Parse(ActiveDepth);
             // Only at the bottom depth does an upward step also update the last-recorded label.
             if (_depth == StepperMaxValue)
             {
@@ -2489,11 +2501,11 @@ public partial class SurveyViewModel : ObservableObject
             _recordCount = totalCount - (int)quotient;
             InitialiseStepper();
             GetDisplayUnit();
-            // GetData is async void, so this await ends before the file is read. The following
-            // delay is what gives the file time to fill _dataSet.
+            // GetData is awaited, so _dataSet is filled from the file before the session goes on;
+            // a read error ends StartCorrectedMode.
             await Task.Run(() =>
             {
-                GetData();
+                return GetData();
             });
             await Task.Delay(500);
             if (!_is0Corrected)
@@ -2516,7 +2528,7 @@ public partial class SurveyViewModel : ObservableObject
             }
         }
         
-        private async void GetData()
+        private async Task GetData()
         {
             try
             {
@@ -2540,10 +2552,10 @@ public partial class SurveyViewModel : ObservableObject
                             _dataSet[depth]._a180Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[2] = parts[2]==string.Empty?"0":parts[2]));
                             _dataSet[depth]._b0Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[3] = parts[3]==string.Empty?"0":parts[3]));
                             _dataSet[depth]._b180Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[4] = parts[4]==string.Empty?"0":parts[4]));
-                            _dataSet[depth]._a0NativeData = Convert.ToInt32(parts[1]= parts[1]==string.Empty?"0":parts[1]);
-                            _dataSet[depth]._a180NativeData = Convert.ToInt32(parts[2] = parts[2]==string.Empty?"0":parts[2]);
-                            _dataSet[depth]._b0NativeData = Convert.ToInt32(parts[3] = parts[3]==string.Empty?"0":parts[3]);
-                            _dataSet[depth]._b180NativeData = Convert.ToInt32(parts[4] = parts[4]==string.Empty?"0":parts[4]);
+                            _dataSet[depth]._a0NativeData = Convert.ToInt32(parts[1]= parts[1]==string.Empty?"0":parts[1], CultureInfo.InvariantCulture);
+                            _dataSet[depth]._a180NativeData = Convert.ToInt32(parts[2] = parts[2]==string.Empty?"0":parts[2], CultureInfo.InvariantCulture);
+                            _dataSet[depth]._b0NativeData = Convert.ToInt32(parts[3] = parts[3]==string.Empty?"0":parts[3], CultureInfo.InvariantCulture);
+                            _dataSet[depth]._b180NativeData = Convert.ToInt32(parts[4] = parts[4]==string.Empty?"0":parts[4], CultureInfo.InvariantCulture);
                         }
                     }
                 });
@@ -2756,6 +2768,16 @@ public partial class SurveyViewModel : ObservableObject
             }
 
             return formattedString;
+        }
+
+        /// <summary>
+        /// Reads back a value that ConvertAndFormatFromDigiNative formatted: en-US with the sign
+        /// after the number in ar-AE and ar-SA, the current culture elsewhere.
+        /// </summary>
+        private static double ParseFormattedReading(string value)
+        {
+            bool signAfter = CultureInfo.CurrentCulture.IetfLanguageTag is "ar-AE" or "ar-SA";
+            return double.Parse(value, NumberStyles.Any, signAfter ? new CultureInfo("en-US") : CultureInfo.CurrentCulture);
         }
 
         private double ConvertToDouble(string value)

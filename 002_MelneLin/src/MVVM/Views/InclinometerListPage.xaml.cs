@@ -7,6 +7,7 @@ namespace MelneLin.MVVM.Views;
 public partial class InclinometerListPage : ContentPage
 {
     private string _buttonName;
+    private bool _longPressed;
     private bool _plotData;
     private IDispatcherTimer _timer;
     private readonly BluetoothUIController _bluetoothUI;
@@ -40,6 +41,7 @@ public partial class InclinometerListPage : ContentPage
             // Fires once per press: the timer is stopped below, so a held button triggers one
             // long-press, not one per second.
             vm.LongPressedCommand.Execute(_buttonName);
+            _longPressed = true;
         }
         _timer.Stop();
     }
@@ -52,8 +54,10 @@ public partial class InclinometerListPage : ContentPage
     private void Button_Clicked(object sender, EventArgs e)
     {
         // A tap shorter than one second stops the timer before it ticks, so only the click action
-        // runs.
+        // runs. The click that ends a long press does nothing more.
         _timer.Stop();
+        if (_longPressed)
+            return;
 
         if (BindingContext is InclinometerListViewModel vm)
         {
@@ -68,6 +72,7 @@ public partial class InclinometerListPage : ContentPage
 
         // The button text is the file name passed to the long-press command.
         _buttonName = button.Text;
+        _longPressed = false;
         _timer.Start();
     }
 

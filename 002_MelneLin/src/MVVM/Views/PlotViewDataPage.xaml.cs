@@ -22,8 +22,6 @@ public partial class PlotViewDataPage : ContentPage
         _plotViewDataViewModel = new PlotViewDataViewModel(this, filename, correctedmode);
         InitializeComponent();
         BindingContext = _plotViewDataViewModel;
-        // Static event subscription; the handler stays attached after the page closes.
-        ChangeThemePopupPage.PopupClosed += ChangeThemePopupPage_PopupClosed;
     }
     #endregion
     #region Private Events
@@ -44,7 +42,11 @@ public partial class PlotViewDataPage : ContentPage
 
     protected override async void OnAppearing()
     {
-        // Adds without clearing, so each appearance appends another plot.
+        // The static theme event is followed only while the page shows, so a closed page is not
+        // kept alive or redrawn.
+        ChangeThemePopupPage.PopupClosed += ChangeThemePopupPage_PopupClosed;
+        // Clears first, so each appearance shows one plot.
+        stlViewdata.Children.Clear();
         stlViewdata.Children.Add(await _plotViewDataViewModel.PlotData());
         base.OnAppearing();
     }
@@ -60,7 +62,7 @@ public partial class PlotViewDataPage : ContentPage
 
     protected override void OnDisappearing()
     {
-
+        ChangeThemePopupPage.PopupClosed -= ChangeThemePopupPage_PopupClosed;
         base.OnDisappearing();
         NavigationPage.SetTitleIconImageSource(this, null);
     }

@@ -20,15 +20,14 @@ public partial class ScanQRCodePage : ContentPage
     private void CameraBarcodeReaderView_BarcodesDetected(object sender, BarcodeDetectionEventArgs e)
     {
         var qrData = string.Empty;
-        // The flag is checked here but set only inside the queued main-thread action, so several
-        // detection events can pass this check before it is set and call GetInclinometer more than
-        // once.
+        // The flag is set before the main-thread action is queued, so detection events that
+        // follow the first one do not call GetInclinometer again.
         if (_scanned) return;
+        _scanned=true;
         MainThread.BeginInvokeOnMainThread(() =>
         {
             qrData = e.Results[0].Value;
             _scanQRCodeViewModel.GetInclinometer(qrData);
-            _scanned=true;
             return;
         });
     }

@@ -65,7 +65,7 @@ namespace MelneLin.MVVM.Views
                         if (value > maxValue)
                         {
                             // Assigning Text raises TextChanged again; the clamped value 999 is in
-                            // range, so the second pass changes nothing and the recursion stops.
+                            // range, so the second pass leaves the red and the recursion stops.
                             entry.Text = maxValue.ToString();
                             entry.TextColor = Colors.Red;
                             ShowToast(GetLimitValidation(entry));
@@ -75,6 +75,12 @@ namespace MelneLin.MVVM.Views
                             entry.Text = minValue.ToString();
                             entry.TextColor = Colors.Red;
                             ShowToast(GetLimitValidation(entry));
+                        }
+                        else if (!(Double.TryParse(e.OldTextValue, out var oldValue) && (oldValue > maxValue || oldValue < minValue)))
+                        {
+                            // A value in range drops the red set here, so the view model's bound
+                            // colour shows again; the clamped value that follows keeps it red.
+                            entry.ClearValue(Entry.TextColorProperty);
                         }
                     }
                     else

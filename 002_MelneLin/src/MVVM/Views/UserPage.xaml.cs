@@ -41,6 +41,8 @@ public partial class UserPage : ContentPage
             btnEdit.IsEnabled = false;
         }
 
+        // A page shown again lists the users afresh, not after the buttons already there.
+        stklRadioButtons.Children.Clear();
         foreach (var user in _userViewModel.UserDetails)
         {
             // GroupName makes all user buttons one exclusive group, so checking one unchecks the

@@ -58,9 +58,14 @@ public class BluetoothManagerLegacy : IBluetoothManager
         context.RegisterReceiver(receiver, new IntentFilter(BluetoothDevice.ActionFound));
         context.RegisterReceiver(receiver, new IntentFilter(BluetoothAdapter.ActionDiscoveryFinished));
 
-        adapter.StartDiscovery();
+        // If StartDiscovery fails, no broadcast will ever arrive, so the receiver is removed right
+        // away and the empty list is returned.
+        if (!adapter.StartDiscovery())
+        {
+            context.UnregisterReceiver(receiver);
+            return list;
+        }
 
-        // If discovery never finishes, this await never returns and the receiver stays registered.
         var result = await tcs.Task;
 
         context.UnregisterReceiver(receiver); //  Clean up
