@@ -48,7 +48,7 @@ public static class MauiProgram
                 fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
                 fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
                 fonts.AddFont("NotoSerifKR-VariableFont_wght.ttf", "NotoSerifKRVariableFontwght");
-                fonts.AddFont("NotoSansArabic-VariableFont_wdth_wght.ttf", "NotoSerifKRVariableFontwght");
+                fonts.AddFont("NotoSansArabic-VariableFont_wdth_wght.ttf", "NotoSansArabicVariableFontwdthwght");
                 fonts.AddFont("arial-unicode-ms.ttf", "Arial Unicode MS");
                 fonts.AddFont("Tahoma.ttf", "Tahoma");
 

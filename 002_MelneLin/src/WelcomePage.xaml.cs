@@ -117,12 +117,12 @@ namespace MelneLin
         }
 
         /// <summary>
-        /// The two-second sleep runs on the calling thread before the push is queued to the main
+        /// Waits two seconds without holding the calling thread, then queues the push to the main
         /// thread.
         /// </summary>
-        private void Navigate()
+        private async void Navigate()
         {
-            Thread.Sleep(2000);
+            await Task.Delay(2000);
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 Navigation.PushAsync(new BasePage());

@@ -172,12 +172,11 @@ namespace MelneLin.MVVM.ViewModels
                 }
 
 
-                // The reply may echo text before a '?'. The second non-empty piece is taken, so a
-                // reply such as "?12.6" with nothing before the '?' throws here and falls to the
-                // catch.
+                // The reply may echo text before a '?'. The last non-empty piece is the value, with
+                // or without text before the '?', as in "?12.6".
                 if (jsonResult.Contains('?'))
                 {
-                    jsonResult = jsonResult.Split('?', StringSplitOptions.RemoveEmptyEntries)[1];
+                    jsonResult = jsonResult.Split('?', StringSplitOptions.RemoveEmptyEntries).Last();
                 }
 
 

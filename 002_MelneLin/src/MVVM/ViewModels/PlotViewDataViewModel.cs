@@ -498,12 +498,12 @@ namespace MelneLin.MVVM.ViewModels
 
             string result = "";
 
-            // The loop walks from the rightmost digit and inserts a comma before every third one.
-            // For example, "-1234" gives "-1,234", because the minus is only reached after the
-            // comma has been placed.
+            // The loop walks from the rightmost digit and inserts a comma before every third one,
+            // never before the minus sign. For example, "-1234" gives "-1,234" and "-123456"
+            // gives "-123,456".
             for (int i = integerPart.Length - 1, j = 0; i >= 0; i--, j++)
             {
-                if (j > 0 && j % 3 == 0)
+                if (j > 0 && j % 3 == 0 && char.IsDigit(integerPart[i]))
                 {
                     result = "," + result;
                 }

@@ -625,7 +625,8 @@ namespace MelneLin.MVVM.ViewModels
             int count = 0;
             for (int i = integerPart.Length - 1; i >= 0; i--)
             {
-                if (count > 0 && count % 3 == 0)
+                // No separator goes before the minus sign.
+                if (count > 0 && count % 3 == 0 && char.IsDigit(integerPart[i]))
                 {
                     result = "," + result;
                 }

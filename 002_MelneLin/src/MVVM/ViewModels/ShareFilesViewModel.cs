@@ -76,12 +76,12 @@ internal partial class ShareFilesViewModel : ObservableObject
             var shareFileRequest = new ShareMultipleFilesRequest();
             shareFileRequest.Title = AppResources.share;
             shareFileRequest.Files = shareFiles;
-            // Exceptions, including a failed or cancelled share, are swallowed, so the user sees
-            // nothing in that case.
+            // A failed share is shown to the user with its error.
             await Share.RequestAsync(shareFileRequest);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ConstantsHelpers.ShowMessageAlert(ex.Message, null, AppResources.error);
         }
     }
 
@@ -111,6 +111,7 @@ internal partial class ShareFilesViewModel : ObservableObject
         }
         catch (Exception)
         {
+            ConstantsHelpers.ShowMessageAlert(AppResources.output_file_delete_failed, null);
         }
     }
 }

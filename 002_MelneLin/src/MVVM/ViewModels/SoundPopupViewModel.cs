@@ -166,6 +166,8 @@ public partial class SoundPopupViewModel : ObservableObject
 		await Task.Delay(Convert.ToInt32(200)); // wait 200 milliseconds on UI thread
 
 		_player.Stop();
+		_player.Dispose();
+		audioStream.Dispose();
 	}
 
 	#endregion

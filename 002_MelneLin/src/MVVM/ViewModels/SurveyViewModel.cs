@@ -180,7 +180,7 @@ public partial class SurveyViewModel : ObservableObject
     private readonly TimeSpan _motionGraceWindow180 = TimeSpan.FromSeconds(2);
     /// <summary>
     /// Standard deviation above which the window counts as motion. When the unit is not mm it is
-    /// divided by 24.5 after loading.
+    /// divided by 25.4 after loading.
     /// </summary>
     private double _motionThreshold = 0.3;
     /// <summary>
@@ -938,9 +938,11 @@ public partial class SurveyViewModel : ObservableObject
                                 ReadingB = AppResources.Unstable_Sensor;
                             });
                             // With no stable average, nothing is stored and the pass returns to
-                            // waiting at the same depth. The code still falls through to the
-                            // lockout and the depth step below.
+                            // waiting at the same depth: the lockout and the depth step are
+                            // skipped.
                             SurveyStatus.SetCurrentMode(SurveyStatus.SurveyStatusMode.Wait0);
+                            _isSaving = false;
+                            continue;
                         }
 
                         
@@ -1543,12 +1545,12 @@ public partial class SurveyViewModel : ObservableObject
                 GetDisplayUnit();
                 _motionThreshold = await _surveyControlDB.GetMotion(1);
                 _stabilityThreshold = await _surveyControlDB.GetStability(1);
-                // Thresholds are stored in mm, so other units are divided by 24.5. For example, a
-                // 0.3 threshold becomes about 0.0122.
+                // Thresholds are stored in mm, so other units are divided by 25.4 mm per inch. For
+                // example, a 0.3 threshold becomes about 0.0118.
                 if (Unit != AppResources.mm)
                 {
-                    _motionThreshold /= 24.5;
-                    _stabilityThreshold /= 24.5;
+                    _motionThreshold /= 25.4;
+                    _stabilityThreshold /= 25.4;
                 }
                 await Task.Delay(200);
                 if (showBookmark)
@@ -1583,8 +1585,8 @@ public partial class SurveyViewModel : ObservableObject
                         {
                             var depth = ConvertToDouble(parts[0]);
                             // The indexer throws if a bookmarked depth is missing from the dataset
-                            // built by InitialiseStepper. The outer catch then swallows it and
-                            // loading stops part way.
+                            // built by InitialiseStepper. The outer catch then reports it and
+                            // leaves the survey.
                             _dataSet[depth]._a0Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[1]= parts[1]==string.Empty?"0":parts[1]));
                             _dataSet[depth]._a180Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[2] = parts[2]==string.Empty?"0":parts[2]));
                             _dataSet[depth]._b0Data = ConvertToDouble(ConvertAndFormatFromDigiNative(parts[3] = parts[3]==string.Empty?"0":parts[3]));
@@ -1715,6 +1717,10 @@ public partial class SurveyViewModel : ObservableObject
             }
             catch (Exception ex)
             {
+                // A bookmark that does not load (a bad line, a depth the survey lacks) is reported
+                // and the survey left, as a missing inclinometer record is.
+                ConstantsHelpers.ShowMessageAlert(AppResources.error);
+                ConstantsHelpers.NavigateToAnotherPage(new InclinometerListPage(false),_handle.Navigation);
             }
 
         }
@@ -2696,10 +2702,10 @@ public partial class SurveyViewModel : ObservableObject
             string decimalPart = parts.Length > 1 ? "." + parts[1] : "";
             string result = "";
 
-            // Insert commas every 3 digits from the right
+            // Insert commas every 3 digits from the right, none before the minus sign
             for (int i = integerPart.Length - 1, count = 0; i >= 0; i--, count++)
             {
-                if (count > 0 && count % 3 == 0)
+                if (count > 0 && count % 3 == 0 && char.IsDigit(integerPart[i]))
                 {
                     result = "," + result;
                 }
@@ -2904,8 +2910,8 @@ public partial class SurveyViewModel : ObservableObject
                         _motionThreshold = await _surveyControlDB.GetMotion(1);
                         if (Unit != AppResources.mm)
                         {
-                            _motionThreshold /= 24.5;
-                            _stabilityThreshold /= 24.5;
+                            _motionThreshold /= 25.4;
+                            _stabilityThreshold /= 25.4;
                         }
                         await Task.Delay(200);
                     }

@@ -58,6 +58,8 @@ public partial class PlotChangeIntialPage : ContentPage
 
     protected override void OnDisappearing()
     {
+        // A load still running stops once the page leaves; OnAppearing starts a new one.
+        _cts?.Cancel();
         base.OnDisappearing();
         // Clears the title icon so it does not stay on the next page.
         NavigationPage.SetTitleIconImageSource(this, null);

@@ -49,6 +49,8 @@ namespace MelneLin.MVVM.Views
 
         protected override void OnDisappearing()
         {
+            // A load still running stops once the page leaves; OnAppearing starts a new one.
+            _cts?.Cancel();
             base.OnDisappearing();
 
             NavigationPage.SetTitleIconImageSource(this, null);

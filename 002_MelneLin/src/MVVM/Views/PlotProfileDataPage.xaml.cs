@@ -47,6 +47,8 @@ public partial class PlotProfileDataPage : ContentPage
 
     protected override void OnDisappearing()
     {
+        // A load still running stops once the page leaves; OnAppearing starts a new one.
+        _cts?.Cancel();
         base.OnDisappearing();
         // Clears the title icon so it does not carry over to the next page.
         Microsoft.Maui.Controls.NavigationPage.SetTitleIconImageSource(this, null);
