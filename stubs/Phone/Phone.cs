@@ -64,9 +64,7 @@ namespace StandIn
             Stop();
             s_ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
             PhoneEssentials.AppAssembly = typeof(TApplication).Assembly;
-            // The phone's language and region: every thread that sets no culture of its own follows it.
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
-                PhoneSettings.Locale is { } locale ? new CultureInfo(locale) : null;
+            ApplyLocale();
             return UiThread.Run(() =>
             {
                 PhoneLog.Add("app", "launching " + typeof(TApplication).Assembly.GetName().Name);
@@ -97,7 +95,12 @@ namespace StandIn
             Probe.Reset();
             Answer = null;
             PhoneEssentials.ResetDisplay();
+            ApplyLocale();
         }
+
+        /// <summary>The phone's language and region: every thread that sets no culture of its own follows it.</summary>
+        static void ApplyLocale() => CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
+            PhoneSettings.Locale is { } locale ? new CultureInfo(locale) : null;
 
         /// <summary>The popups on screen over the page, oldest first.</summary>
         public static IReadOnlyList<CommunityToolkit.Maui.Views.Popup> Popups { get { lock (WindowScreen.Popups) return WindowScreen.Popups.ToArray(); } }
