@@ -55,8 +55,10 @@ namespace Android.Bluetooth
                    ?? new BluetoothDevice(address.ToUpperInvariant(), null, Bond.None, reachable: false);
         }
 
-        /// <summary>Scans: each device in range is broadcast with ActionFound, then ActionDiscoveryFinished.</summary>
-        /// <summary>False when Bluetooth is off or, before Android 12, the app lacks the location permission.</summary>
+        /// <summary>
+        /// Scans: each device in range is broadcast with ActionFound, then ActionDiscoveryFinished.
+        /// False when Bluetooth is off or, before Android 12, the app lacks the location permission.
+        /// </summary>
         public bool StartDiscovery()
         {
             if (!IsEnabled || (PhoneSettings.SdkLevel < 31 && PhoneSettings.RefusePermissions)) return false;

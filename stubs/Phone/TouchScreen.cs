@@ -126,9 +126,13 @@ namespace StandIn
         public static Task<bool> ScanAsync(string text)
         {
             var camera = UiThread.Run(() => Screen().OfType<CameraBarcodeReaderView>().FirstOrDefault()) ?? throw NothingShowing("a camera");
-            var picture = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
+            var picture = QrCode(text);
             return camera.SeeAsync(picture.Pixels, picture.Width, picture.Height);
         }
+
+        /// <summary>A QR code holding <paramref name="text"/>, as the camera sees it (32-bit BGRA pixels).</summary>
+        public static ZXing.Rendering.PixelData QrCode(string text) =>
+            new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
 
         /// <summary>
         /// The buttons of the lists on screen: a screen draws each CollectionView item from its

@@ -180,7 +180,7 @@ public class InclinometerTests
             return;
         }
         var camera = Ui(() => Find<CameraBarcodeReaderView>());
-        var picture = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 300, Height = 300 } }.Write(text);
+        var picture = QrCode(text);
         var busy = new TaskCompletionSource();
         UiThread.Post(() => busy.Task.Wait());
         var seen = await Task.WhenAll(Enumerable.Range(0, frames).Select(_ => camera.SeeAsync(picture.Pixels, picture.Width, picture.Height)));

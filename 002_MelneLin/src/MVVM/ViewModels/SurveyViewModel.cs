@@ -2783,7 +2783,7 @@ public partial class SurveyViewModel : ObservableObject
         private static double ParseFormattedReading(string value)
         {
             bool signAfter = CultureInfo.CurrentCulture.IetfLanguageTag is "ar-AE" or "ar-SA";
-            return double.Parse(value, NumberStyles.Any, signAfter ? new CultureInfo("en-US") : CultureInfo.CurrentCulture);
+            return double.Parse(value, NumberStyles.Any, signAfter ? CultureInfo.GetCultureInfo("en-US") : CultureInfo.CurrentCulture);
         }
 
         private double ConvertToDouble(string value)
