@@ -112,7 +112,7 @@ public class MainActivity : MauiAppCompatActivity
         }
         catch (Exception ex)
         {
-            Console.WriteLine("❌ EnsureBluetoothPermissionsAsync exception: " + ex.Message);
+            Console.WriteLine("❌ EnsurePermissionsAsync exception: " + ex.Message);
         }
         // Exceptions caught above fall through to here; only the early returns skip this step.
         if (Build.VERSION.SdkInt >= BuildVersionCodes.R) // Android 11 (API 30)

@@ -41,14 +41,14 @@ namespace MelneLin
         {
             // The task is started here and read through Result in both branches below, which
             // blocks until the check finishes.
-            var isNotificationPermissionGranted = CheckAndRequestPermissions();
+            var permissionsGranted = CheckAndRequestPermissions();
 
             // First check if the user have the All Files Access Permission
-            if (((int)Android.OS.Build.VERSION.SdkInt) >= 30)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.R)
             {
                 // From API 30 on, all-files access must also be held; without it the disclosure is
                 // shown even if the other permissions are granted.
-                if (isNotificationPermissionGranted.Result && Android.OS.Environment.IsExternalStorageManager)
+                if (permissionsGranted.Result && Android.OS.Environment.IsExternalStorageManager)
                 {
                     await ConnectToLastDevice();
                     Navigate();
@@ -60,7 +60,7 @@ namespace MelneLin
             }
             else
             {
-                if (isNotificationPermissionGranted.Result)
+                if (permissionsGranted.Result)
                 {
                     await ConnectToLastDevice();
                     Navigate();
@@ -192,9 +192,9 @@ namespace MelneLin
             {
                 var statusBluetooth = await Permissions.RequestAsync<Permissions.Bluetooth>();
                 var statusLocation = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
-                PermissionStatus status_storage_color_read = await Permissions.RequestAsync<Permissions.StorageRead>();
-                PermissionStatus status_storage_color_write = await Permissions.RequestAsync<Permissions.StorageWrite>();
-                PermissionStatus status_media_filemanager = await Permissions.RequestAsync<Permissions.Media>();
+                PermissionStatus statusStorageRead = await Permissions.RequestAsync<Permissions.StorageRead>();
+                PermissionStatus statusStorageWrite = await Permissions.RequestAsync<Permissions.StorageWrite>();
+                PermissionStatus statusMedia = await Permissions.RequestAsync<Permissions.Media>();
 
                 if (statusBluetooth == PermissionStatus.Granted && statusLocation == PermissionStatus.Granted)
                 {

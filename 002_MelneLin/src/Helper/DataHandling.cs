@@ -52,7 +52,7 @@ public class DataHandling
     /// <summary>
     /// Names of the inclinometer files, without ".dux".
     /// </summary>
-    public string[] GetDuxFilesAsync()
+    public string[] GetDuxFiles()
     {
         return Directory.GetFiles(GetInclinometerDataFolder(), "*" + Extension)
             .Select(Path.GetFileNameWithoutExtension)

@@ -23,7 +23,7 @@ public static class DuxValidator
             return errors;
         }
 
-        // 1. PRE-PROCESSING: read the file and split each line right before every Installation header.
+        // Read the file and split each line right before every Installation header.
         var lines = File.ReadAllLines(filePath)
             .SelectMany(line => Regex.Split(line, @"(?=Installation\b)"))
             .Select(l => l.Trim())
@@ -93,12 +93,12 @@ public static class DuxValidator
 
                 // Each depth family requires its matching display family: metre spellings need
                 // millimetres and foot spellings need inches.
-                bool isCGI = depthUnit is "meters" or "m" or "metres" or "mètres" or "متر" or "مترات";
+                bool isMetres = depthUnit is "meters" or "m" or "metres" or "mètres" or "متر" or "مترات";
                 bool isFT = depthUnit is "feet" or "ft" or "pieds" or "قدم" or "أقدام";
                 bool isMM = displayUnit is "mm" or "millimetres" or "millimètres" or "مم";
                 bool isIN = displayUnit is "in" or "inch" or "inches" or "بوصة" or "بوصات";
 
-                if (isCGI && !isMM)
+                if (isMetres && !isMM)
                     errors.Add($"Line {i + 1}: When depth is Meters/Metres/متر, display must be mm/Millimetres/مم.");
                 if (isFT && !isIN)
                     errors.Add($"Line {i + 1}: When depth is Feet/Pieds/قدم, display must be in/Inch/بوصة.");

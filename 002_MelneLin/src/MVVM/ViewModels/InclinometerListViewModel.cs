@@ -164,7 +164,7 @@ namespace MelneLin.MVVM.ViewModels
 
         private void GetInclinometerItems()
         {
-            string[] duxList = _dataHandling.GetDuxFilesAsync();
+            string[] duxList = _dataHandling.GetDuxFiles();
             // An empty folder returns before Clear, so the existing list entries stay.
             if (duxList.Length == 0)
                 return;

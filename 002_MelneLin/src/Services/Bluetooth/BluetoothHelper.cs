@@ -31,7 +31,7 @@ namespace MelneLin.Services.Bluetooth
 
             // BluetoothAdapter.Enable is deprecated from API 33, so the direct call is kept to API
             // 31 and below.
-            if ((int)Build.VERSION.SdkInt <= 31)
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.S)
             {
                 return adapter.Enable();
             }

@@ -86,26 +86,26 @@ public class BluetoothManagerModern : IBluetoothManager
 
     public async Task<bool> PairDeviceAsync(string address)
     {
-        // 0. Runtime perm (BLUETOOTH_CONNECT on SDK 31+, LOCATION before)
+        // Runtime perm (BLUETOOTH_CONNECT on SDK 31+, LOCATION before)
         if (!await EnsureBluetoothPermissionsAsync())
             return false;
 
-        // 1. Grab adapter
-        var adapter = ((BluetoothManager)(Android.App.Application.Context.GetSystemService("bluetooth")))?.Adapter;
+        // Grab adapter
+        var adapter = ((BluetoothManager)(Android.App.Application.Context.GetSystemService(Context.BluetoothService)))?.Adapter;
         if (adapter is null) return false;
 
-        // 2. Remote handle
+        // Remote handle
         var device = adapter.GetRemoteDevice(address);
         if (device is null) return false;
 
-        // 0.  Already bonded?
+        // Already bonded?
         if (device.BondState == Bond.Bonded)
             return true;                        // shortcut
 
-        // 1.  Prepare the awaiter
+        // Prepare the awaiter
         var tcs = new TaskCompletionSource<bool>();
 
-        // 2.  Broadcast receiver for bond-state changes
+        // Broadcast receiver for bond-state changes
         var bondReceiver = new BondingReceiver(device, tcs);
 
         var ctx = Android.App.Application.Context;
@@ -113,14 +113,14 @@ public class BluetoothManagerModern : IBluetoothManager
             bondReceiver,
             new IntentFilter(BluetoothDevice.ActionBondStateChanged));
 
-        // 3.  Ask Android (sends the system UI)
+        // Ask Android (sends the system UI)
         if (!device.CreateBond())
         {
             ctx.UnregisterReceiver(bondReceiver);
             return false;
         }
 
-        // 4.  Wait for the bonding result
+        // Wait for the bonding result
         var result = await tcs.Task;
 
         ctx.UnregisterReceiver(bondReceiver);
@@ -137,16 +137,16 @@ public class BluetoothManagerModern : IBluetoothManager
             return new(); 
         }
 
-        var adapter = (BluetoothManager)
+        var manager = (BluetoothManager)
                       (Android.App.Application.Context
-                       .GetSystemService("bluetooth"));
-        var BtAdapter = adapter?.Adapter;
+                       .GetSystemService(Context.BluetoothService));
+        var adapter = manager?.Adapter;
 
         var list = new List<BluetoothDeviceInfo>();
 
-        if (BtAdapter?.BondedDevices is not null)
+        if (adapter?.BondedDevices is not null)
         {
-            foreach (var device in BtAdapter.BondedDevices)
+            foreach (var device in adapter.BondedDevices)
             {
                 list.Add(new BluetoothDeviceInfo
                 {
@@ -171,7 +171,7 @@ public class BluetoothManagerModern : IBluetoothManager
 
 
         //  Get the device
-        var adapter = ((BluetoothManager)(Android.App.Application.Context.GetSystemService("bluetooth")))?.Adapter;
+        var adapter = ((BluetoothManager)(Android.App.Application.Context.GetSystemService(Context.BluetoothService)))?.Adapter;
         if (adapter is null)
             return false;
 
@@ -445,21 +445,21 @@ public class BluetoothManagerModern : IBluetoothManager
         // location for discovery results instead.
         if (OperatingSystem.IsAndroidVersionAtLeast(31))
         {
-            PermissionStatus PermissionStatus = await CheckStatusAsync<BluetoothPermissions>();
+            PermissionStatus status = await CheckStatusAsync<BluetoothPermissions>();
 
-            if (PermissionStatus != PermissionStatus.Granted)
-                PermissionStatus = await RequestAsync<BluetoothPermissions>();
+            if (status != PermissionStatus.Granted)
+                status = await RequestAsync<BluetoothPermissions>();
 
-            return PermissionStatus == PermissionStatus.Granted;
+            return status == PermissionStatus.Granted;
         }
         else // older Android versions need location
         {
-            PermissionStatus PermissionStatus = await CheckStatusAsync<LocationWhenInUse>();
+            PermissionStatus status = await CheckStatusAsync<LocationWhenInUse>();
 
-            if (PermissionStatus != PermissionStatus.Granted)
-                PermissionStatus = await RequestAsync<LocationWhenInUse>();
+            if (status != PermissionStatus.Granted)
+                status = await RequestAsync<LocationWhenInUse>();
 
-            return PermissionStatus == PermissionStatus.Granted;
+            return status == PermissionStatus.Granted;
         }
     }
 }

@@ -48,12 +48,12 @@ namespace MelneLin.Services.Bluetooth
             if (dev == null || dev.Address != _target.Address)
                 return;
 
-            int st = intent.GetIntExtra(BluetoothDevice.ExtraBondState, -1);
-            if (st == (int)Bond.Bonded)
+            int bondState = intent.GetIntExtra(BluetoothDevice.ExtraBondState, -1);
+            if (bondState == (int)Bond.Bonded)
             {
                 _tcs.TrySetResult(true);
             }
-            else if (st == (int)Bond.None)
+            else if (bondState == (int)Bond.None)
             {
                 _tcs.TrySetResult(false);
             }

@@ -38,9 +38,7 @@ namespace MelneLin.Services.Bluetooth
                     var dev = intent.GetParcelableExtra(BluetoothDevice.ExtraDevice)
                               as BluetoothDevice;
 
-
-                    string tag = "BT";
-                    Log.Debug(tag, $"  Found: {dev?.Name} [{dev?.Address}], bonded={dev?.BondState}");
+                    Log.Debug("BT", $"  Found: {dev?.Name} [{dev?.Address}], bonded={dev?.BondState}");
 
                     // The same device can be reported several times during one scan; address
                     // checks keep the list unique.

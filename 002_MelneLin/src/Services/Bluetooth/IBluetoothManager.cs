@@ -14,7 +14,7 @@ public interface IBluetoothManager
     event Action<bool> ConnectionStatusChanged;
 
     Task<bool> SendAsync(string data);
-    Task<bool> ConnectToDeviceAsync(string deviceName);
+    Task<bool> ConnectToDeviceAsync(string address);
     Task<List<BluetoothDeviceInfo>> GetPairedDevicesAsync();
 
     Task DisconnectAsync();
@@ -29,8 +29,5 @@ public interface IBluetoothManager
     /// </summary>
     Task DiscardInitialReadAsync(CancellationToken token);
     Task<List<BluetoothDeviceInfo>> DiscoverUnpairedDevicesAsync();
-    /// <summary>
-    /// Pairs by device address, whereas connecting goes by device name.
-    /// </summary>
     Task<bool> PairDeviceAsync(string address);
 }
