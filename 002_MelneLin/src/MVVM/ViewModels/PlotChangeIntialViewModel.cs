@@ -90,8 +90,8 @@ public partial class PlotChangeIntialViewModel : ObservableObject
         {
             // Index 1 is read as the reference (earlier) survey and index 0 as the latest survey.
             // The charts plot the latest minus the reference.
-            string lastCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux",1);
-            ProcessCsv(lastCsv, out _viewInitialDatas, out _lastHeaderText);
+            string initialCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux",1);
+            ProcessCsv(initialCsv, out _viewInitialDatas, out _lastHeaderText);
             string currCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux", 0);
             ProcessCsv(currCsv, out _viewCurrDatas, out _currHeaderText);
             
@@ -99,16 +99,14 @@ public partial class PlotChangeIntialViewModel : ObservableObject
             // "complete a survey" message rather than the "another survey" one.
             if(_viewCurrDatas.Count == 0)
             {
-                string message = AppResources.not_enough_readings;
-                ConstantsHelpers.ShowMessageAlert(AppResources.complete_a_survey, AppResources.ok, message);
+                ConstantsHelpers.ShowMessageAlert(AppResources.complete_a_survey, AppResources.ok, AppResources.not_enough_readings);
                 ConstantsHelpers.NavigateToAnotherPage(new BasePage(), _contentPage.Navigation);
                 return;
             }
             
              if(_viewInitialDatas.Count == 0)
              {
-                 string message = AppResources.not_enough_readings;
-                 ConstantsHelpers.ShowMessageAlert(AppResources.complete_another_survey, AppResources.ok, message); 
+                 ConstantsHelpers.ShowMessageAlert(AppResources.complete_another_survey, AppResources.ok, AppResources.not_enough_readings); 
                  ConstantsHelpers.NavigateToAnotherPage(new BasePage(), _contentPage.Navigation);
                  return;
              }
@@ -132,8 +130,7 @@ public partial class PlotChangeIntialViewModel : ObservableObject
         {
             // Any failure while reading or building shows its message and leaves the page for
             // BasePage.
-            string message = ex.Message;
-            ConstantsHelpers.ShowMessageAlert(message, AppResources.ok, AppResources.not_enough_readings);
+            ConstantsHelpers.ShowMessageAlert(ex.Message, AppResources.ok, AppResources.not_enough_readings);
              ConstantsHelpers.NavigateToAnotherPage(new BasePage(), _contentPage.Navigation);
             
         }
@@ -210,9 +207,8 @@ public partial class PlotChangeIntialViewModel : ObservableObject
     /// </summary>
     public async Task InitializeAsync(CancellationToken token)
     {
-        var data = await _dataHandling.GetInclinometerItemAsync(_fileName + ".dux").ConfigureAwait(false);
-        _inclinometerModel = data;
-        string lastCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux",1);
+        _inclinometerModel = await _dataHandling.GetInclinometerItemAsync(_fileName + ".dux").ConfigureAwait(false);
+        string initialCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux",1);
         string currCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux", 0);
         
         // Both metric display units convert to millimetres and both English ones to inches. Any
@@ -237,7 +233,7 @@ public partial class PlotChangeIntialViewModel : ObservableObject
         // Cancellation is checked only between steps. A file read already in progress still
         // completes.
         token.ThrowIfCancellationRequested();
-        ProcessCsv(lastCsv, out _viewInitialDatas,out _lastHeaderText);
+        ProcessCsv(initialCsv, out _viewInitialDatas,out _lastHeaderText);
 
         token.ThrowIfCancellationRequested();
         ProcessCsv(currCsv, out _viewCurrDatas,out _currHeaderText);
@@ -260,9 +256,9 @@ public partial class PlotChangeIntialViewModel : ObservableObject
     /// </summary>
     private PlotModel BuildPlotModelB()
     {
-        double yAchsis = double.MinValue;
-        double yBchsis = double.MaxValue;
-        double ydepth = 0;
+        double xMax = double.MinValue;
+        double xMin = double.MaxValue;
+        double maxDepth = 0;
         double aChecksumValue = 0;
         // Running sums of the half-differences (0 minus 180 reading, divided by 2) give the
         // cumulative displacement down the hole, so each row adds to the rows before it.
@@ -308,9 +304,9 @@ public partial class PlotChangeIntialViewModel : ObservableObject
 
             var aNativeValue = ConvertFromDigiNativeToDouble(pastChecksumValue.ToString());
 
-            yAchsis = Math.Max(aNativeValue, yAchsis);
-            yBchsis = Math.Min(aNativeValue, yBchsis);
-            ydepth = Math.Max(depth, ydepth);
+            xMax = Math.Max(aNativeValue, xMax);
+            xMin = Math.Min(aNativeValue, xMin);
+            maxDepth = Math.Max(depth, maxDepth);
 
             // The reference survey is always drawn at x = 0, because the current survey below is
             // shown relative to it; only its depths and the axis bounds use the computed value.
@@ -338,16 +334,16 @@ public partial class PlotChangeIntialViewModel : ObservableObject
                 var bNativeValue = ConvertFromDigiNativeToDouble(bChecksumValue.ToString());
                 aNativeValue -= bNativeValue;
             }
-            yAchsis = Math.Max(aNativeValue, yAchsis);
-            yBchsis = Math.Min(aNativeValue, yBchsis);
-            ydepth = Math.Max(depth, ydepth);
+            xMax = Math.Max(aNativeValue, xMax);
+            xMin = Math.Min(aNativeValue, xMin);
+            maxDepth = Math.Max(depth, maxDepth);
 
             aHeaderSeries.Points.Add(new DataPoint(aNativeValue, depth));
         }
         //% 4 to align the Major grid lines with bottom of X axis
-        ydepth += ydepth % 4 + 1;
-        // For example, ydepth 22 gives 22 % 4 = 2, then 22 + 2 + 1 = 25 as the depth axis maximum.
-        var maxYValue = Math.Round(Math.Max(Math.Abs(yAchsis), Math.Abs(yBchsis)), 2);
+        maxDepth += maxDepth % 4 + 1;
+        // For example, maxDepth 22 gives 22 % 4 = 2, then 22 + 2 + 1 = 25 as the depth axis maximum.
+        var maxYValue = Math.Round(Math.Max(Math.Abs(xMax), Math.Abs(xMin)), 2);
         //Increase the size of graph for little top padding, 4 is for align bottom major gridlines
         var maxValue = maxYValue < 1 ? maxYValue + 0.01 : maxYValue > 100 ? maxYValue + 50 : maxYValue + 5;
         // This rounds up to the next multiple of 4, for example 12.3 + 5 = 17.3, then 17.3 + (4 -
@@ -374,8 +370,8 @@ public partial class PlotChangeIntialViewModel : ObservableObject
             MajorGridlineStyle = LineStyle.Solid,
             MinorGridlineStyle = LineStyle.Dot,
             Minimum = 0,
-            Maximum = ydepth,
-            MajorStep = Math.Round(ydepth / 4, 0),
+            Maximum = maxDepth,
+            MajorStep = Math.Round(maxDepth / 4, 0),
             StartPosition = 1,
             EndPosition = 0,
             IsPanEnabled = true, // Enable panning
@@ -403,9 +399,9 @@ public partial class PlotChangeIntialViewModel : ObservableObject
 
     private PlotModel BuildPlotModelA()
     {
-        double yAchsis = double.MinValue;
-        double yBchsis = double.MaxValue;
-        double ydepth = 0;
+        double xMax = double.MinValue;
+        double xMin = double.MaxValue;
+        double maxDepth = 0;
         double aChecksumValue = 0;
         double pastChecksumValue = 0;
 
@@ -448,7 +444,7 @@ public partial class PlotChangeIntialViewModel : ObservableObject
             aNativeValue = aNativeValue - aNativeValue; // to start plot with (0,0) coordinate
             bHeaderSeries.Points.Add(new DataPoint(aNativeValue, data.Depth));
 
-            ydepth = Math.Max(data.Depth, ydepth);
+            maxDepth = Math.Max(data.Depth, maxDepth);
         }
         // Running reference sum for matched rows only, kept apart from the unmatched reference
         // loop above. It follows the same rule as bChecksumValue in BuildPlotModelB.
@@ -466,23 +462,22 @@ public partial class PlotChangeIntialViewModel : ObservableObject
                 {
                     var pastData = _viewInitialDatas[i];
                     pastPointValue += (pastData.A0Value - pastData.A180Value) / 2;
-                    var pastValue = pastPointValue;
-                    var nativePointValue = ConvertFromDigiNativeToDouble(pastValue.ToString());
+                    var nativePointValue = ConvertFromDigiNativeToDouble(pastPointValue.ToString());
                     aNativeValue -= nativePointValue;
                 }
                 
             }
             aHeaderSeries.Points.Add(new DataPoint(aNativeValue,  data.Depth));
             
-            yAchsis = Math.Max(aNativeValue, yAchsis);
+            xMax = Math.Max(aNativeValue, xMax);
 
-            yBchsis = Math.Min(aNativeValue, yBchsis);
+            xMin = Math.Min(aNativeValue, xMin);
             
-            ydepth = Math.Max(data.Depth, ydepth);
+            maxDepth = Math.Max(data.Depth, maxDepth);
         }
         
-        ydepth += ydepth % 4 + 1; //4 is for align Major gridlines with bottom of x axis
-        var maxValue = Math.Round(Math.Max(Math.Abs(yAchsis), Math.Abs(yBchsis)), 2);
+        maxDepth += maxDepth % 4 + 1; //4 is for align Major gridlines with bottom of x axis
+        var maxValue = Math.Round(Math.Max(Math.Abs(xMax), Math.Abs(xMin)), 2);
         // Ranges below 1 keep two decimals and get only 0.01 of padding with no multiple-of-4
         // rounding. Larger ranges follow the same steps as in BuildPlotModelB.
         if (maxValue < 1)
@@ -518,8 +513,8 @@ public partial class PlotChangeIntialViewModel : ObservableObject
             MajorGridlineStyle = LineStyle.Solid,
             MinorGridlineStyle = LineStyle.Dot,
             Minimum = 0,
-            Maximum = ydepth,
-            MajorStep = Math.Round(ydepth / 4, 0),
+            Maximum = maxDepth,
+            MajorStep = Math.Round(maxDepth / 4, 0),
             StartPosition = 1,
             EndPosition = 0,
             IsPanEnabled = true, // Enable panning
@@ -570,22 +565,22 @@ public partial class PlotChangeIntialViewModel : ObservableObject
             if (values.Length < 5) continue;
             // The depth and the four readings are parsed with the invariant culture the file is
             // written in, whatever the device culture.
-            if (!double.TryParse(values[0], NumberStyles.Any, CultureInfo.InvariantCulture, out var Depth)) continue;
-            if (!double.TryParse(values[1], NumberStyles.Any, CultureInfo.InvariantCulture, out var A0Value)) continue;
-            if (!double.TryParse(values[2], NumberStyles.Any, CultureInfo.InvariantCulture, out var A180Value)) continue;
-            if (!double.TryParse(values[3], NumberStyles.Any, CultureInfo.InvariantCulture, out var B0Value)) continue;
-            if (!double.TryParse(values[4], NumberStyles.Any, CultureInfo.InvariantCulture, out var B180Value)) continue;
+            if (!double.TryParse(values[0], NumberStyles.Any, CultureInfo.InvariantCulture, out var depth)) continue;
+            if (!double.TryParse(values[1], NumberStyles.Any, CultureInfo.InvariantCulture, out var a0)) continue;
+            if (!double.TryParse(values[2], NumberStyles.Any, CultureInfo.InvariantCulture, out var a180)) continue;
+            if (!double.TryParse(values[3], NumberStyles.Any, CultureInfo.InvariantCulture, out var b0)) continue;
+            if (!double.TryParse(values[4], NumberStyles.Any, CultureInfo.InvariantCulture, out var b180)) continue;
 
 
             var resultPoint = new ViewData
             {
-                Depth = Depth,
-                A0Value = A0Value,
-                A180Value = A180Value,
-                B0Value = B0Value,
-                B180Value = B180Value,
-                ACheckSum = Math.Round(A0Value + A180Value, 2),
-                BCheckSum = Math.Round(B0Value + B180Value, 2)
+                Depth = depth,
+                A0Value = a0,
+                A180Value = a180,
+                B0Value = b0,
+                B180Value = b180,
+                ACheckSum = Math.Round(a0 + a180, 2),
+                BCheckSum = Math.Round(b0 + b180, 2)
             };
 
             resultList.Add(resultPoint);

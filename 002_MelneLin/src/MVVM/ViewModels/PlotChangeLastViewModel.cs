@@ -190,12 +190,12 @@ public partial class PlotChangeLastViewModel : ObservableObject
     /// </summary>
     public async Task InitializeAsync(CancellationToken token)
     {
-        // 1) load metadata & raw data off the UI thread
+        // load metadata & raw data off the UI thread
         _inclinometerModel = await _dataHandling.GetInclinometerItemAsync(_fileName + ".dux").ConfigureAwait(false);
         string lastCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux", 2);
         string rawCsv = await _dataHandling.GetInclinometerFileDataAsync(_fileName + ".dux", 0);
 
-        // 2) convert unit settings
+        // convert unit settings
         if (_inclinometerModel.DisplayUnit == AppResources.mm)
             _convertedUnit = ConstantsHelpers.Unit.Millimeter;
         else if (_inclinometerModel.DisplayUnit == AppResources.inch)
@@ -205,18 +205,18 @@ public partial class PlotChangeLastViewModel : ObservableObject
         else if (_inclinometerModel.DisplayUnit == AppResources.digi_english)
             _convertedUnit = ConstantsHelpers.Unit.Inch;
 
-        // 3) parse CSV into ViewData lists off the UI thread
+        // parse CSV into ViewData lists off the UI thread
         token.ThrowIfCancellationRequested();
         ProcessCsv(lastCsv, out _viewLastDatas,out _lastHeaderText);
         token.ThrowIfCancellationRequested();
         ProcessCsv(rawCsv, out _viewCurrDatas, out _currHeaderText);
 
-        // 4) build your PlotModel off the UI thread
+        // build the PlotModels off the UI thread
         token.ThrowIfCancellationRequested();
         var aModel = await Task.Run(() => BuildPlotModelA(), token).ConfigureAwait(false);
         var bModel = await Task.Run(() => BuildPlotModelB(), token).ConfigureAwait(false);
 
-        //assigning them into your ObservableProperty on the main thread
+        // assign them to the ObservableProperties on the main thread
         await MainThread.InvokeOnMainThreadAsync(() =>
         {
             PlotModelA = aModel;
@@ -234,7 +234,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
     {
         var xMin = double.MaxValue;
         var xMax = double.MinValue;
-        var lowerBound = 0.0;
+        var maxDepth = 0.0;
         var currentCheckSum = 0.0;
         var lastCheckSum = 0.0;
 
@@ -267,7 +267,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
             Color = OxyColors.Red
         };
 
-        // 1) calculate B bias (anti-series)
+        // calculate B bias (anti-series)
         for (int i = 0; i < _viewLastDatas.Count; i++)
         {
             var item = _viewLastDatas[i];
@@ -280,7 +280,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
             antiSeriesB.Points.Add(new DataPoint(antiBias, item.Depth));
             // The depth axis must cover both surveys, so the deepest point is tracked in both
             // loops.
-            lowerBound = Math.Max(item.Depth, lowerBound);
+            maxDepth = Math.Max(item.Depth, maxDepth);
         }
 
         var matchedLastCheckSum = 0.0;
@@ -312,11 +312,11 @@ public partial class PlotChangeLastViewModel : ObservableObject
             seriesB1.Points.Add(new DataPoint(convertSum, item.Depth));
             xMax = Math.Max(convertSum, xMax);
             xMin = Math.Min(convertSum, xMin);
-            lowerBound = Math.Max(item.Depth, lowerBound);
+            maxDepth = Math.Max(item.Depth, maxDepth);
         }
 
-        // 4) pad & compute axis ranges
-        lowerBound += lowerBound % 4 + 1;
+        // pad & compute axis ranges
+        maxDepth += maxDepth % 4 + 1;
         // The largest absolute displacement on either side of zero. For xMin -3.2 and xMax 1.5
         // this gives 3.2.
         var range = Math.Max(Math.Abs(xMax), Math.Abs(xMin));
@@ -331,8 +331,8 @@ public partial class PlotChangeLastViewModel : ObservableObject
             xRange += 4 - xRange % 4;
         }
 
-        // 5) configure axes
-        var topAxis = new LinearAxis
+        // configure axes
+        var bottomAxis = new LinearAxis
         {
             Position = AxisPosition.Bottom,
             Title = ConvertUnitStringLanguage(),
@@ -344,7 +344,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
             IsZoomEnabled = true,
             StringFormat = "0.00"
         };
-        model.Axes.Add(topAxis);
+        model.Axes.Add(bottomAxis);
 
         var leftAxis = new LinearAxis
         {
@@ -354,8 +354,8 @@ public partial class PlotChangeLastViewModel : ObservableObject
             MajorGridlineStyle = LineStyle.Solid,
             MinorGridlineStyle = LineStyle.Dot,
             Minimum = 0,
-            Maximum = lowerBound,
-            MajorStep = Math.Round(lowerBound / 4, 0),
+            Maximum = maxDepth,
+            MajorStep = Math.Round(maxDepth / 4, 0),
             StartPosition = 1,
             EndPosition = 0,
             IsPanEnabled = true,
@@ -364,7 +364,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
         };
         model.Axes.Add(leftAxis);
 
-        // 6) add series & recalc
+        // add series & recalc
         model.Series.Add(seriesB1);
         model.Series.Add(antiSeriesB);
         model.Legends.Add(new Legend
@@ -388,7 +388,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
     {
         var xMin = double.MaxValue;
         var xMax = double.MinValue;
-        var lowerBound = 0.0;
+        var maxDepth = 0.0;
         var currentCheckSum = 0.0;
         var lastCheckSum = 0.0;
 
@@ -421,7 +421,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
             Color = OxyColors.Red
         };
 
-        // 1) calculate A bias (anti-series)
+        // calculate A bias (anti-series)
         for (int i = 0; i < _viewLastDatas.Count; i++)
         {
             var item = _viewLastDatas[i];
@@ -430,10 +430,10 @@ public partial class PlotChangeLastViewModel : ObservableObject
             var convertSum = ConvertFromDigiNativeToDouble(lastCheckSum.ToString());
             var antiBias = convertSum - convertSum;
             antiSeriesA.Points.Add(new DataPoint(antiBias, item.Depth));
-            lowerBound = Math.Max(item.Depth, lowerBound);
+            maxDepth = Math.Max(item.Depth, maxDepth);
         }
 
-        // 3) calculate A and subtract the bias
+        // calculate A and subtract the bias
         var matchedLastCheckSum = 0.0;
         for (int i = 0; i < _viewCurrDatas.Count; i++)
         {
@@ -455,11 +455,11 @@ public partial class PlotChangeLastViewModel : ObservableObject
             seriesA1.Points.Add(new DataPoint(convertSum, item.Depth));
             xMax = Math.Max(convertSum, xMax);
             xMin = Math.Min(convertSum, xMin);
-            lowerBound = Math.Max(item.Depth, lowerBound);
+            maxDepth = Math.Max(item.Depth, maxDepth);
         }
 
-        // 4) pad & compute axis ranges
-        lowerBound += lowerBound % 4 + 1;
+        // pad & compute axis ranges
+        maxDepth += maxDepth % 4 + 1;
         var range = Math.Max(Math.Abs(xMax), Math.Abs(xMin));
         var xRange = Math.Round(range, 2);
         if (xRange < 1)
@@ -472,8 +472,8 @@ public partial class PlotChangeLastViewModel : ObservableObject
             xRange += 4 - xRange % 4;
         }
 
-        // 5) configure axes
-        var topAxis = new LinearAxis
+        // configure axes
+        var bottomAxis = new LinearAxis
         {
             Position = AxisPosition.Bottom,
             Title = ConvertUnitStringLanguage(),
@@ -485,7 +485,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
             IsZoomEnabled = true,
             StringFormat = "0.00"
         };
-        model.Axes.Add(topAxis);
+        model.Axes.Add(bottomAxis);
 
         var leftAxis = new LinearAxis
         {
@@ -495,8 +495,8 @@ public partial class PlotChangeLastViewModel : ObservableObject
             MajorGridlineStyle = LineStyle.Solid,
             MinorGridlineStyle = LineStyle.Dot,
             Minimum = 0,
-            Maximum = lowerBound,
-            MajorStep = Math.Round(lowerBound / 4, 0),
+            Maximum = maxDepth,
+            MajorStep = Math.Round(maxDepth / 4, 0),
             StartPosition = 1,
             EndPosition = 0,
             IsPanEnabled = true,
@@ -505,7 +505,7 @@ public partial class PlotChangeLastViewModel : ObservableObject
         };
         model.Axes.Add(leftAxis);
 
-        // 6) add series & recalc
+        // add series & recalc
         model.Series.Add(seriesA1);
         model.Series.Add(antiSeriesA);
         model.Legends.Add(new Legend

@@ -222,7 +222,7 @@ namespace MelneLin.MVVM.ViewModels
             double verticalAxisMax = 0;
 
             var plotModel = new PlotModel { Title = "A", TitleFontSize = 40 };
-            var sineCurve = new LineSeries
+            var aSeries = new LineSeries
             {
                 Title = _currHeaderText,
                 Font = GetFontByRegion(),
@@ -236,7 +236,7 @@ namespace MelneLin.MVVM.ViewModels
 
             foreach (var sheet in _viewDatas)
             {
-                sineCurve.Points.Add(new DataPoint(sheet.ACheckSum, sheet.Depth));
+                aSeries.Points.Add(new DataPoint(sheet.ACheckSum, sheet.Depth));
                 verticalAxisMax = Math.Max(sheet.Depth, verticalAxisMax);
             }
             // Pads the depth axis past the deepest reading, e.g. a maximum of 30 gives 30 + 2 + 1
@@ -276,7 +276,7 @@ namespace MelneLin.MVVM.ViewModels
             };
             plotModel.Axes.Add(verticalAxis);
 
-            plotModel.Series.Add(sineCurve);
+            plotModel.Series.Add(aSeries);
             plotModel.Legends.Add(new Legend
             {
                 LegendMargin = 0,
@@ -294,7 +294,7 @@ namespace MelneLin.MVVM.ViewModels
         {
             double verticalAxisMax = 0;
             var plotModel = new PlotModel { Title = "B", TitleFontSize = 40};
-            var cosineCurve = new LineSeries
+            var bSeries = new LineSeries
             {
                 Title = _currHeaderText,
                 Font = GetFontByRegion(),
@@ -308,7 +308,7 @@ namespace MelneLin.MVVM.ViewModels
 
             foreach (var sheet in _viewDatas)
             {
-                cosineCurve.Points.Add(new DataPoint(sheet.BCheckSum, sheet.Depth));
+                bSeries.Points.Add(new DataPoint(sheet.BCheckSum, sheet.Depth));
                 verticalAxisMax = Math.Max(sheet.Depth, verticalAxisMax);
             }
              // Same padding as chart A, so both charts share one depth scale for the same survey.
@@ -346,7 +346,7 @@ namespace MelneLin.MVVM.ViewModels
             };
             plotModel.Axes.Add(verticalAxis);
 
-            plotModel.Series.Add(cosineCurve);
+            plotModel.Series.Add(bSeries);
             plotModel.Legends.Add(new Legend
             {
                 LegendMargin = 0,

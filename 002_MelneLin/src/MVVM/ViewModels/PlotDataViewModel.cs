@@ -109,10 +109,10 @@ namespace MelneLin.MVVM.ViewModels
 				// file loads.
 				return await Task.Run(async () =>
 				{
-					String failedCell = await _dataHandling.GetInclinometerFileDataAsync(_fileName, 0);
+					String surveyText = await _dataHandling.GetInclinometerFileDataAsync(_fileName, 0);
 
 					//Mark inst. if something went totally wrong!
-					if (string.IsNullOrEmpty(failedCell))
+					if (string.IsNullOrEmpty(surveyText))
 					{
 						return false;
 					}

@@ -203,7 +203,7 @@ public partial class PlotProfileDataViewModel : ObservableObject
         _inclinometerModel = await _dataHandling.GetInclinometerItemAsync($"{_fileName}.dux")
             .ConfigureAwait(false);
 
-        var rawCsv1 = await _dataHandling.GetInclinometerFileDataAsync($"{_fileName}.dux", 2);
+        await _dataHandling.GetInclinometerFileDataAsync($"{_fileName}.dux", 2);
 
         var rawCsv = await _dataHandling.GetInclinometerFileDataAsync($"{_fileName}.dux", 0);
 

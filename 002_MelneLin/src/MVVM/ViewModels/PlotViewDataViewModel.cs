@@ -229,7 +229,7 @@ namespace MelneLin.MVVM.ViewModels
                 data = Colors.Black;
                 dataText = Colors.White;
             }
-            var header = new Label
+            var cell = new Label
             {
                 ClassId = cellName,
                 Text = text,
@@ -249,7 +249,7 @@ namespace MelneLin.MVVM.ViewModels
             // tappable.
             if (IsSocketConnected() && _correctedmode)
             {
-                header.GestureRecognizers.Add(new TapGestureRecognizer()
+                cell.GestureRecognizers.Add(new TapGestureRecognizer()
                 {
                     Command = new Command(async () =>
                     {
@@ -265,7 +265,7 @@ namespace MelneLin.MVVM.ViewModels
                             showBookmark: false,
                             showCorrectedMode: true,
                             is0Corrected: correctedPopupPage.Is0Selected,
-                            Convert.ToDouble(header.ClassId)),
+                            Convert.ToDouble(cell.ClassId)),
                             _contentPage.Navigation);
                         }
                         return;
@@ -278,12 +278,11 @@ namespace MelneLin.MVVM.ViewModels
                 HeightRequest = 75,
                 WidthRequest = width,
                 BorderColor = dataText,
-                Content = header,
+                Content = cell,
                 HorizontalOptions = LayoutOptions.Fill,
                 CornerRadius = 0,
             };
 
-            var colors = colorWhite;
             
             return new StackLayout
             {
@@ -292,7 +291,7 @@ namespace MelneLin.MVVM.ViewModels
                     border
                 },
                 Orientation = StackOrientation.Vertical,
-                BackgroundColor = colors
+                BackgroundColor = colorWhite
             };
         }
 
@@ -304,8 +303,7 @@ namespace MelneLin.MVVM.ViewModels
                 {
                     // The instrument settings are read from the .dux file that shares the survey's
                     // base name.
-                    string filenameDux = $"{_fileName}.dux";
-                    _inclinometerModel = await _dataHandling.GetInclinometerItemAsync(filenameDux);
+                    _inclinometerModel = await _dataHandling.GetInclinometerItemAsync($"{_fileName}.dux");
                     // DisplayUnit is compared with the localised resource strings. A value that
                     // matches none of them leaves _convertedUnit at its default, and every reading
                     // then converts to 0.
@@ -364,11 +362,11 @@ namespace MelneLin.MVVM.ViewModels
             // Only ar-SA and ar-AE get the sign after the number. The value is formatted with
             // en-US so the digits and decimal point stay Western in those cultures.
             bool isLanguageArAE = (System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag == "ar-AE");
-            bool isLanguageAR = (CultureInfo.CurrentCulture.IetfLanguageTag == "ar-SA");
+            bool isLanguageArSA = (CultureInfo.CurrentCulture.IetfLanguageTag == "ar-SA");
             CultureInfo provider = new CultureInfo("en-US");
             if (_inclinometerModel.DisplayUnit == AppResources.mm)
             {
-                if (isLanguageAR)
+                if (isLanguageArSA)
                 {
                     // A positive value gets a trailing "+". Otherwise "-" is appended and the
                     // leading minus is trimmed, so -1.5 shows as "1.50-".
@@ -391,7 +389,7 @@ namespace MelneLin.MVVM.ViewModels
                 // Digi units are whole numbers, so grouping applies only to the integer part. For
                 // example, 12345 becomes "12,345".
                 formattedValue = AddCommasToNumber(doubleValue);
-                if (isLanguageAR)
+                if (isLanguageArSA)
                 {
                     formattedValue = (doubleValue > 0 ? formattedValue + "+" : $"{formattedValue + "-"}".TrimStart('-'));
                 }
@@ -406,7 +404,7 @@ namespace MelneLin.MVVM.ViewModels
             }
             else if (_inclinometerModel.DisplayUnit == AppResources.inch)
             {
-                if (isLanguageAR)
+                if (isLanguageArSA)
                 {
                     formattedValue = doubleValue > 0 ? $"{doubleValue.ToString("0.000", provider)}+" : $"{doubleValue.ToString("0.000", provider) + "-"}".TrimStart('-');
                 }
@@ -473,13 +471,13 @@ namespace MelneLin.MVVM.ViewModels
             }
             // Some cultures put a left-to-right mark (U+200E) in front of the number text. It is
             // stripped so it does not count toward the digit length or get split by a comma.
-            char specialChar = '\u200E';
+            char leftToRightMark = '\u200E';
             string[] parts = doubleStr.Split('.'); ;
             string integerPart = parts[0];
             integerPart = integerPart.Trim();
-            if (integerPart.Contains(specialChar))
+            if (integerPart.Contains(leftToRightMark))
             {
-                integerPart = RemoveCharacter(integerPart.TrimStart(), specialChar);
+                integerPart = RemoveCharacter(integerPart.TrimStart(), leftToRightMark);
             }
             // The length check counts the minus sign as a character. So "-123", four characters,
             // is returned without a comma by the next check, while "1234" is grouped.
@@ -522,12 +520,12 @@ namespace MelneLin.MVVM.ViewModels
                 {
                     // A null result means the file could not be read. The table stays empty, and
                     // PlotData then shows the complete-a-survey alert.
-                    string jsonText = await _dataHandling.GetInclinometerFileDataAsync(_fileName, 0);
-                    if (jsonText == null)
+                    string surveyText = await _dataHandling.GetInclinometerFileDataAsync(_fileName, 0);
+                    if (surveyText == null)
                     {                       
                         return;
                     }
-                    var lines = jsonText.Split('\n');
+                    var lines = surveyText.Split('\n');
                     // The first line is a header whose second comma field is put into the page
                     // title together with the file name.
                     _headerText = lines[0].Split(',')[1];
