@@ -12,7 +12,7 @@ namespace MelneLin.MVVM.ViewModels;
 [Preserve(AllMembers = true)]
 public partial class SurveyModePopupViewModel : ObservableObject
 {
-    private SurveyModePopupModelDB _surveyControlPopupModelDB = new SurveyModePopupModelDB();
+    private SurveyModePopupModelDB _surveyModePopupModelDB = new SurveyModePopupModelDB();
     private SurveyModePopupModel _surveyPopupModel = new SurveyModePopupModel();
     private Popup _handle;
     /// <summary>
@@ -62,7 +62,7 @@ public partial class SurveyModePopupViewModel : ObservableObject
             // One row with ID 1 holds the choice, and Done marks that the user has confirmed a
             // mode.
             SurveyModePopupModel item = new SurveyModePopupModel { ID = 1, IsTap = !IsHandsFreeOptionClicked, Done = true };
-            await _surveyControlPopupModelDB.SaveItemAsync(item);
+            await _surveyModePopupModelDB.SaveItemAsync(item);
         }
         finally
         {
@@ -72,7 +72,7 @@ public partial class SurveyModePopupViewModel : ObservableObject
 
     private async void GetSurveyModeSelection()
     {
-        _surveyPopupModel = await _surveyControlPopupModelDB.GetItemAsync(1);
+        _surveyPopupModel = await _surveyModePopupModelDB.GetItemAsync(1);
         // With no stored choice, tap mode is preselected.
         if (_surveyPopupModel == null)
         {

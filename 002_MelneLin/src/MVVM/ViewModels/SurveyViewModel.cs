@@ -190,7 +190,7 @@ public partial class SurveyViewModel : ObservableObject
     private double _stabilityThreshold;
     private bool _isFirstTime = true;
     private double _progressCount = 0;
-    private SurveyModePopupModelDB _surveyControlPopupModelDB = new SurveyModePopupModelDB();
+    private SurveyModePopupModelDB _surveyModePopupModelDB = new SurveyModePopupModelDB();
     private SurveyModePopupModel _surveyPopupModel= new SurveyModePopupModel();
     private UserDB _userDB = new UserDB();
     private SoundPopupModelDB _soundPopupModelDB = new SoundPopupModelDB();
@@ -480,12 +480,10 @@ public partial class SurveyViewModel : ObservableObject
             {
                 // Removing before adding keeps exactly one subscription when this command runs
                 // repeatedly. Otherwise every frame would be processed once per press.
-                IBluetoothManager? bluetoothManager = _bluetoothManager;
-                if (bluetoothManager != null)
-                    bluetoothManager.DataReceived -= StartTapSurvey;
-                IBluetoothManager? bluetoothManager2 = _bluetoothManager;
-                if (bluetoothManager2 != null)
-                    bluetoothManager2.DataReceived += (StartTapSurvey);
+                if (_bluetoothManager != null)
+                    _bluetoothManager.DataReceived -= StartTapSurvey;
+                if (_bluetoothManager != null)
+                    _bluetoothManager.DataReceived += StartTapSurvey;
                 // In tap mode, a press while the button says wait saves the live reading. A press
                 // on "tap" saves the averaged stable reading. Both go straight to the save state
                 // of the current pass.
@@ -516,12 +514,10 @@ public partial class SurveyViewModel : ObservableObject
             }
             else
             {
-                IBluetoothManager? bluetoothManager3 = _bluetoothManager;
-                if (bluetoothManager3 != null)
-                    bluetoothManager3.DataReceived -= StartHandsfreeSurvey;
-                IBluetoothManager? bluetoothManager4 = _bluetoothManager;
-                if (bluetoothManager4 != null)
-                    bluetoothManager4.DataReceived += StartHandsfreeSurvey;
+                if (_bluetoothManager != null)
+                    _bluetoothManager.DataReceived -= StartHandsfreeSurvey;
+                if (_bluetoothManager != null)
+                    _bluetoothManager.DataReceived += StartHandsfreeSurvey;
                 // In hands-free mode, a press while waiting forces a save of the live reading
                 // through _buttonTapped. A press on tap saves the stable average.
                 if (buttonText == AppResources.wait)
@@ -581,63 +577,63 @@ public partial class SurveyViewModel : ObservableObject
     /// </summary>
     private string FormatChecksum (double data)
     {
-        double finalReadingA = 0;
-        string formattedA = string.Empty;
+        double finalReading = 0;
+        string formattedString = string.Empty;
         bool isArabic = CultureInfo.CurrentCulture.IetfLanguageTag == "ar-AE";
         bool isArabicSaudi = CultureInfo.CurrentCulture.IetfLanguageTag == "ar-SA";
         var englishCulture = new CultureInfo("en-US");
         if (Unit == AppResources.mm)
         {
-            finalReadingA = Math.Round(data, 2);
+            finalReading = Math.Round(data, 2);
             if (isArabicSaudi)
             {
-                formattedA = (finalReadingA > 0) ? finalReadingA.ToString("0.00", englishCulture) + "+" : (finalReadingA.ToString("0.00", englishCulture) + "-").TrimStart('-');
+                formattedString = (finalReading > 0) ? finalReading.ToString("0.00", englishCulture) + "+" : (finalReading.ToString("0.00", englishCulture) + "-").TrimStart('-');
             }
             else if (isArabic)
             {
-                formattedA = (finalReadingA > 0) ? finalReadingA.ToString("0.00", englishCulture) + "+" : (finalReadingA.ToString("0.00", englishCulture) + "-").TrimStart('-');
+                formattedString = (finalReading > 0) ? finalReading.ToString("0.00", englishCulture) + "+" : (finalReading.ToString("0.00", englishCulture) + "-").TrimStart('-');
             }
             else
             {
-                formattedA = finalReadingA > 0 ? "+" + finalReadingA.ToString("0.00") : finalReadingA.ToString("0.00");
+                formattedString = finalReading > 0 ? "+" + finalReading.ToString("0.00") : finalReading.ToString("0.00");
             }
         }
         else if (Unit == AppResources.digi_metric || Unit == AppResources.digi_english)
         {
-            finalReadingA = Math.Round(data, 0);
-            formattedA = AddCommasToNumber(finalReadingA);
+            finalReading = Math.Round(data, 0);
+            formattedString = AddCommasToNumber(finalReading);
             if (isArabicSaudi)
             {
-                formattedA = (finalReadingA > 0) ? formattedA.ToString(englishCulture) + "+" : (formattedA.ToString(englishCulture) + "-").TrimStart('-');
+                formattedString = (finalReading > 0) ? formattedString + "+" : (formattedString + "-").TrimStart('-');
             }
             else if (isArabic)
             {
-                formattedA = (finalReadingA > 0) ? formattedA.ToString(englishCulture) + "+" : (formattedA.ToString(englishCulture) + "-").TrimStart('-');
+                formattedString = (finalReading > 0) ? formattedString + "+" : (formattedString + "-").TrimStart('-');
             }
             else
             {
-                formattedA = finalReadingA > 0 ? "+" + formattedA : formattedA;
+                formattedString = finalReading > 0 ? "+" + formattedString : formattedString;
             }
         }
 
         else if (Unit == AppResources.inch)
         {
-            finalReadingA = Math.Round(data, 3);
+            finalReading = Math.Round(data, 3);
             if (isArabicSaudi)
             {
-                formattedA = (finalReadingA > 0) ? finalReadingA.ToString("0.000", englishCulture) + "+" : (finalReadingA.ToString("0.000", englishCulture) + "-").TrimStart('-');
+                formattedString = (finalReading > 0) ? finalReading.ToString("0.000", englishCulture) + "+" : (finalReading.ToString("0.000", englishCulture) + "-").TrimStart('-');
             }
             else if(isArabic)
             {
-                formattedA = (finalReadingA > 0) ? finalReadingA.ToString("0.000", englishCulture) + "+" : (finalReadingA.ToString("0.000", englishCulture) + "-").TrimStart('-');
+                formattedString = (finalReading > 0) ? finalReading.ToString("0.000", englishCulture) + "+" : (finalReading.ToString("0.000", englishCulture) + "-").TrimStart('-');
             }
             else
             {
-                formattedA = finalReadingA > 0 ? "+" + finalReadingA.ToString("0.000") : finalReadingA.ToString("0.000");
+                formattedString = finalReading > 0 ? "+" + finalReading.ToString("0.000") : finalReading.ToString("0.000");
             }
         }
 
-        return formattedA;
+        return formattedString;
     }
 
     /// <summary>
@@ -884,8 +880,8 @@ public partial class SurveyViewModel : ObservableObject
                         return;
                     }
                     _wasStable = false;
-                    var keya = QuantizeDepth(_depth);
-                    if (_dataSet.TryGetValue(keya, out var dataa))
+                    var key0 = QuantizeDepth(_depth);
+                    if (_dataSet.TryGetValue(key0, out var surveyData0))
                     {
                         _isSaving = true;
                         _isPulled = false;
@@ -895,13 +891,13 @@ public partial class SurveyViewModel : ObservableObject
                         if (_buttonTapped)
                         {
                             PlaySound();
-                            dataa._a0Data = finalReadingA;
-                            dataa._b0Data = finalReadingB;
-                            dataa._a0NativeData = _readingANative;
-                            dataa._b0NativeData = _readingBNative;
+                            surveyData0._a0Data = finalReadingA;
+                            surveyData0._b0Data = finalReadingB;
+                            surveyData0._a0NativeData = _readingANative;
+                            surveyData0._b0NativeData = _readingBNative;
                             _buttonTapped=false;
-                            Readings.SetCurrentSavedData(dataa._a0Data,dataa._b0Data);
-                            Readings.SetCurrentSavedRawData(dataa._a0NativeData,dataa._b0NativeData);
+                            Readings.SetCurrentSavedData(surveyData0._a0Data,surveyData0._b0Data);
+                            Readings.SetCurrentSavedRawData(surveyData0._a0NativeData,surveyData0._b0NativeData);
                             _recordCount++;
                             BookmarkData();
                             MainThread.BeginInvokeOnMainThread(() =>
@@ -914,12 +910,12 @@ public partial class SurveyViewModel : ObservableObject
                         else if (lastStableReading != null)
                         {
                             PlaySound();
-                            dataa._a0Data = lastStableReading.Value.A;
-                            dataa._b0Data = lastStableReading.Value.B;
-                            dataa._a0NativeData = (int)ConvertAndFormatToDigiNative(dataa._a0Data, 2);
-                            dataa._b0NativeData = (int)ConvertAndFormatToDigiNative(dataa._b0Data, 2);
-                            Readings.SetCurrentSavedData(dataa._a0Data,dataa._b0Data);
-                            Readings.SetCurrentSavedRawData(dataa._a0NativeData,dataa._b0NativeData);
+                            surveyData0._a0Data = lastStableReading.Value.A;
+                            surveyData0._b0Data = lastStableReading.Value.B;
+                            surveyData0._a0NativeData = (int)ConvertAndFormatToDigiNative(surveyData0._a0Data, 2);
+                            surveyData0._b0NativeData = (int)ConvertAndFormatToDigiNative(surveyData0._b0Data, 2);
+                            Readings.SetCurrentSavedData(surveyData0._a0Data,surveyData0._b0Data);
+                            Readings.SetCurrentSavedRawData(surveyData0._a0NativeData,surveyData0._b0NativeData);
                             _recordCount++;
                             BookmarkData();
                             MainThread.BeginInvokeOnMainThread(() =>
@@ -1819,11 +1815,11 @@ public partial class SurveyViewModel : ObservableObject
                             if (_is180Pass)
                             {
                                 var key = QuantizeDepth(_depth);
-                                if (_dataSet.TryGetValue(key, out var dataa))
+                                if (_dataSet.TryGetValue(key, out var savedData))
                                 {
-                                    double finalValueA = ConvertAndFormatFromDigiNative(dataa._a0NativeData) + finalReadingA;
+                                    double finalValueA = ConvertAndFormatFromDigiNative(savedData._a0NativeData) + finalReadingA;
                                     ChecksumA = FormatChecksum(finalValueA);
-                                    double finalValueB = ConvertAndFormatFromDigiNative(dataa._b0NativeData) + finalReadingB;
+                                    double finalValueB = ConvertAndFormatFromDigiNative(savedData._b0NativeData) + finalReadingB;
                                     ChecksumB = FormatChecksum(finalValueB);
                                 }
                             }
@@ -1903,8 +1899,8 @@ public partial class SurveyViewModel : ObservableObject
                             return;
                         }
                         _wasStable = false;
-                        var keya = QuantizeDepth(_depth);
-                        if (_dataSet.TryGetValue(keya, out var dataa))
+                        var key0 = QuantizeDepth(_depth);
+                        if (_dataSet.TryGetValue(key0, out var surveyData0))
                         {
                             _isSaving = true;
                             PlaySound();
@@ -1915,13 +1911,13 @@ public partial class SurveyViewModel : ObservableObject
                                 _wasTappedWhileStable = false;
                                 if (lastStableReading != null)
                                 {
-                                    dataa._a0Data = lastStableReading.Value.A;
-                                    dataa._b0Data = lastStableReading.Value.B;
-                                    dataa._a0NativeData = (int)ConvertAndFormatToDigiNative(dataa._a0Data, 2);
-                                    dataa._b0NativeData = (int)ConvertAndFormatToDigiNative(dataa._b0Data, 2);
+                                    surveyData0._a0Data = lastStableReading.Value.A;
+                                    surveyData0._b0Data = lastStableReading.Value.B;
+                                    surveyData0._a0NativeData = (int)ConvertAndFormatToDigiNative(surveyData0._a0Data, 2);
+                                    surveyData0._b0NativeData = (int)ConvertAndFormatToDigiNative(surveyData0._b0Data, 2);
                                     
-                                    Readings.SetCurrentSavedData(dataa._a0Data,dataa._b0Data);
-                                    Readings.SetCurrentSavedRawData(dataa._a0NativeData,dataa._b0NativeData);
+                                    Readings.SetCurrentSavedData(surveyData0._a0Data,surveyData0._b0Data);
+                                    Readings.SetCurrentSavedRawData(surveyData0._a0NativeData,surveyData0._b0NativeData);
                                     _recordCount++;
                                     BookmarkData();
                                     MainThread.BeginInvokeOnMainThread(() =>
@@ -1945,13 +1941,13 @@ public partial class SurveyViewModel : ObservableObject
                             else if(_wasTappedWhileUnstable)
                             {
                                 _wasTappedWhileUnstable = false;
-                                dataa._a0Data = finalReadingA;
-                                dataa._b0Data = finalReadingB;
-                                dataa._a0NativeData = _readingANative;
-                                dataa._b0NativeData = _readingBNative;
+                                surveyData0._a0Data = finalReadingA;
+                                surveyData0._b0Data = finalReadingB;
+                                surveyData0._a0NativeData = _readingANative;
+                                surveyData0._b0NativeData = _readingBNative;
                                 _buttonTapped=false;
-                                Readings.SetCurrentSavedData(dataa._a0Data,dataa._b0Data);
-                                Readings.SetCurrentSavedRawData(dataa._a0NativeData,dataa._b0NativeData);
+                                Readings.SetCurrentSavedData(surveyData0._a0Data,surveyData0._b0Data);
+                                Readings.SetCurrentSavedRawData(surveyData0._a0NativeData,surveyData0._b0NativeData);
                                 _recordCount++;
                                 BookmarkData();
                                 MainThread.BeginInvokeOnMainThread(() =>
@@ -2309,8 +2305,7 @@ public partial class SurveyViewModel : ObservableObject
         private void DecrementDepth()
         {
             LastRecordedDepth = ActiveDepth;
-            var decrementValue = (_depth - (StepperInterval)).ToString();
-            ActiveDepth=decrementValue;
+            ActiveDepth = (_depth - StepperInterval).ToString();
             _depth=double.Parse(ActiveDepth);
             decimal.TryParse(ActiveDepth,out var depth);
             StepperValue=(double)depth;
@@ -2330,8 +2325,7 @@ public partial class SurveyViewModel : ObservableObject
 
         private void IncrementDepth()
         {
-            var incrementValue = (_depth + (StepperInterval)).ToString();
-            ActiveDepth = incrementValue;
+            ActiveDepth = (_depth + StepperInterval).ToString();
             _depth=double.Parse(ActiveDepth);
             // Only at the bottom depth does an upward step also update the last-recorded label.
             if (_depth == StepperMaxValue)
@@ -2463,22 +2457,20 @@ public partial class SurveyViewModel : ObservableObject
         }
 
         /// <summary>
-        /// Converts every stored reading to native units in place on the same dictionary. tempData
-        /// is the same object, not a copy.
+        /// Converts every stored reading to native units in place on the same dictionary.
         /// </summary>
         private Dictionary<double, SurveyData> ConvertToDigiNative(Dictionary<double, SurveyData> data)
         {
-            var tempData = data;
             try
             {
-                foreach (var d in tempData)
+                foreach (var d in data)
                 {
                     d.Value._a180Data = ConvertAndFormatToDigiNative(d.Value._a180Data,2);
                     d.Value._b180Data = ConvertAndFormatToDigiNative(d.Value._b180Data,2);
                     d.Value._a0Data = ConvertAndFormatToDigiNative(d.Value._a0Data,2);
                     d.Value._b0Data = ConvertAndFormatToDigiNative(d.Value._b0Data,2);
                 }
-                return tempData;
+                return data;
             }
             catch (Exception e)
             {
@@ -2542,9 +2534,9 @@ public partial class SurveyViewModel : ObservableObject
                 {
                     // The file is read from line 0. Line 0 holds the pass count in field 2 and the
                     // record count in field 3, and depth rows follow.
-                    string bookmarkedData = await _dataHandling.GetInclinometerFileDataAsync(InclinometerName,0);
-                    if (bookmarkedData == null) return;
-                    string[] records = bookmarkedData.Split('\n');
+                    string surveyText = await _dataHandling.GetInclinometerFileDataAsync(InclinometerName,0);
+                    if (surveyText == null) return;
+                    string[] records = surveyText.Split('\n');
                     var record = records[0].Split(',');
                     _passedCount = int.Parse(record[2]);
                     _recordCount = int.Parse(record[3]);
@@ -2744,11 +2736,11 @@ public partial class SurveyViewModel : ObservableObject
                 formattedString = AddCommasToNumber(finalReading);
                 if (isArabicSaudi)
                 {
-                    formattedString = (finalReading > 0) ? formattedString.ToString(englishCulture) + "+" : (formattedString.ToString(englishCulture) + "-").TrimStart('-');
+                    formattedString = (finalReading > 0) ? formattedString + "+" : (formattedString + "-").TrimStart('-');
                 }
                 else if (isArabic)
                 {
-                    formattedString = (finalReading > 0) ? formattedString.ToString(englishCulture) + "+" : (formattedString.ToString(englishCulture) + "-").TrimStart('-');
+                    formattedString = (finalReading > 0) ? formattedString + "+" : (formattedString + "-").TrimStart('-');
                 }
                 else
                 {
@@ -2890,13 +2882,13 @@ public partial class SurveyViewModel : ObservableObject
                 {
                     var incId = InclinometerName + ".dux";
                     _inclinometerModel = await _dataHandling.GetInclinometerItemAsync(incId);
-                    _surveyPopupModel=await _surveyControlPopupModelDB.GetItemAsync(1);
+                    _surveyPopupModel=await _surveyModePopupModelDB.GetItemAsync(1);
                     if (_surveyPopupModel == null)
                     {
                         // One retry after a short delay before falling back to tap mode, in case
                         // the settings row is not written yet.
                         await Task.Delay(500);
-                        _surveyPopupModel=await _surveyControlPopupModelDB.GetItemAsync(1);
+                        _surveyPopupModel=await _surveyModePopupModelDB.GetItemAsync(1);
                     }
                     if (_surveyPopupModel == null)
                     {

@@ -12,7 +12,7 @@ public partial class SurveyPage : ContentPage
     private CancellationTokenSource _pulseCts;
     private readonly SurveyViewModel surveyViewModel;
 
-    public SurveyPage(string inclinomaterName, bool showBookmark, bool showCorrectedMode = false, bool is0Corrected = false, double correctionDepth = 0.0)
+    public SurveyPage(string inclinometerName, bool showBookmark, bool showCorrectedMode = false, bool is0Corrected = false, double correctionDepth = 0.0)
     {
         // Runs before InitializeComponent so the entry border change is in place before this
         // page's controls are created.
@@ -26,7 +26,7 @@ public partial class SurveyPage : ContentPage
         _timer.Interval = TimeSpan.FromMilliseconds(1000);
         _timer.Tick += _timer_Tick;
 
-        surveyViewModel = new SurveyViewModel(inclinomaterName, Navigation, this, showBookmark, showCorrectedMode, is0Corrected, correctionDepth);
+        surveyViewModel = new SurveyViewModel(inclinometerName, Navigation, this, showBookmark, showCorrectedMode, is0Corrected, correctionDepth);
 
         BindingContext = surveyViewModel;
     }
