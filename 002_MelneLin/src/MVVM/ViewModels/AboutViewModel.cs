@@ -41,7 +41,7 @@ public partial class AboutViewModel : ObservableObject
     private string _serialNumber;
 
     [ObservableProperty]
-    private string _CalibrationDate;
+    private string _calibrationDate;
 
     [ObservableProperty]
     private string _gaugeLength;

@@ -20,7 +20,7 @@ public partial class AddUserPopupViewModel : ObservableObject
     private readonly string _fileName;
     public static string OK_BUTTON = AppResources.ok;
     public static string CANCEL_BUTTON = AppResources.cancel;
-    private readonly UserDB _dataHandling = new();
+    private readonly UserDB _userDB = new();
 
     public AddUserPopupViewModel(Popup handle, ContentPage contentPage)
     {
@@ -59,7 +59,7 @@ public partial class AddUserPopupViewModel : ObservableObject
                 return;
             }
 
-            var result = await _dataHandling.SaveItemAsync(_userDetails);
+            var result = await _userDB.SaveItemAsync(_userDetails);
             // SaveItemAsync reporting -1 counts as failure; every other value is treated as saved.
             if (result != -1)
             {

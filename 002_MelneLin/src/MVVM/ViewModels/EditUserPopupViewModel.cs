@@ -15,7 +15,7 @@ public partial class EditUserPopupViewModel : ObservableObject
     private readonly Popup _handle;
     private readonly INavigation _navigation;
     private readonly string _fileName;
-    private readonly UserDB _dataHandling = new();
+    private readonly UserDB _userDB = new();
 
     /// <summary>
     /// ID of the user being edited, as text; set by the popup before binding.
@@ -60,10 +60,10 @@ public partial class EditUserPopupViewModel : ObservableObject
 
             // Only the name changes; the stored row keeps whether it is the active user.
             int id = int.Parse(selectedUserID);
-            UserDetails user = (await _dataHandling.GetItemAsync()).First(u => u.ID == id);
+            UserDetails user = (await _userDB.GetItemAsync()).First(u => u.ID == id);
             user.UserName = Username;
 
-            var result = await _dataHandling.UpdateUserAsync(user);
+            var result = await _userDB.UpdateUserAsync(user);
             if (result != -1)
             {
                 ConstantsHelpers.ShowMessageAlert(AppResources.saved, null, null);

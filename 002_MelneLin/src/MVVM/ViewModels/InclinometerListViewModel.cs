@@ -82,15 +82,15 @@ namespace MelneLin.MVVM.ViewModels
             DataHandling dataHandling = new DataHandling();
             // Takes the file in the data folder named after the entry. First throws
             // InvalidOperationException if there is none.
-            var cuurentFilepath = Directory.GetFiles(dataHandling.GetInclinometerDataFolder()).Where(x => Path.GetFileName(x) == duxFilename + ".dux").First();
+            var currentFilePath = Directory.GetFiles(dataHandling.GetInclinometerDataFolder()).Where(x => Path.GetFileName(x) == duxFilename + ".dux").First();
 
             // Any validator message blocks both plotting and surveying. The messages are shown one
             // per line.
-            var duxValidator = DuxValidator.Validate(cuurentFilepath);
+            var validationErrors = DuxValidator.Validate(currentFilePath);
 
-            if (duxValidator.Any())
+            if (validationErrors.Any())
             {
-                ShowMessageAlert(string.Join(Environment.NewLine, duxValidator));
+                ShowMessageAlert(string.Join(Environment.NewLine, validationErrors));
             }
             else
             {
@@ -208,6 +208,6 @@ namespace MelneLin.MVVM.ViewModels
             }
         }
 
-        #endregion Private Command
+        #endregion Private Function
     }
 }

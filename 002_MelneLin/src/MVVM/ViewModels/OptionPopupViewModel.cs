@@ -152,17 +152,17 @@ namespace MelneLin.MVVM.ViewModels
         {
             try
             {
-                string jsonResult = await SendAndReceiveAsync(ConstantsHelpers.CommandGetBatteryCharge.Trim(), TimeSpan.FromMilliseconds(500));
-                jsonResult = CleanInput(jsonResult);
+                string reply = await SendAndReceiveAsync(ConstantsHelpers.CommandGetBatteryCharge.Trim(), TimeSpan.FromMilliseconds(500));
+                reply = CleanInput(reply);
 
                 // French UI cultures take a separate path: the first number found in the reply is
                 // shown as is, without the '?' split or the one-decimal formatting used otherwise.
                 bool isFrench = CultureInfo.CurrentUICulture.Name.StartsWith("fr", StringComparison.OrdinalIgnoreCase);
                 if (isFrench)
                 {
-                    if (jsonResult.Any(char.IsDigit))
+                    if (reply.Any(char.IsDigit))
                     {
-                        string info = ExtractNumber(jsonResult);
+                        string info = ExtractNumber(reply);
                         info = info.Trim();
 
                         return string.Format(AppResources.reel_v, info);
@@ -174,15 +174,15 @@ namespace MelneLin.MVVM.ViewModels
 
                 // The reply may echo text before a '?'. The last non-empty piece is the value, with
                 // or without text before the '?', as in "?12.6".
-                if (jsonResult.Contains('?'))
+                if (reply.Contains('?'))
                 {
-                    jsonResult = jsonResult.Split('?', StringSplitOptions.RemoveEmptyEntries).Last();
+                    reply = reply.Split('?', StringSplitOptions.RemoveEmptyEntries).Last();
                 }
 
 
                 // Parsed with the invariant culture so a '.' decimal point is accepted whatever
                 // the device locale; "12.64" is shown as "12.6".
-                if (double.TryParse(jsonResult, NumberStyles.Any, CultureInfo.InvariantCulture, out double value))
+                if (double.TryParse(reply, NumberStyles.Any, CultureInfo.InvariantCulture, out double value))
                 {
                     return string.Format(AppResources.reel_v, value.ToString("0.0",CultureInfo.InvariantCulture));
                 }

@@ -97,9 +97,9 @@ namespace MelneLin.MVVM.ViewModels
                 if (device == null)
                     return;
 
-                var _bluetoothUIController = App.Services.GetService<BluetoothUIController>();
-                if (_bluetoothUIController != null)
-                    await _bluetoothUIController.ConnectToDeviceAsync(device);
+                var bluetoothUIController = App.Services.GetService<BluetoothUIController>();
+                if (bluetoothUIController != null)
+                    await bluetoothUIController.ConnectToDeviceAsync(device);
             }
             catch (Exception)
             {
@@ -117,9 +117,9 @@ namespace MelneLin.MVVM.ViewModels
         {
             if (SelectedDevice == null) return;
 
-            var _bluetoothUIController = App.Services.GetService<BluetoothUIController>();
-            if (_bluetoothUIController != null)
-                await _bluetoothUIController.ConnectToDeviceAsync(SelectedDevice);
+            var bluetoothUIController = App.Services.GetService<BluetoothUIController>();
+            if (bluetoothUIController != null)
+                await bluetoothUIController.ConnectToDeviceAsync(SelectedDevice);
 
             HideDeviceDropdownRequested?.Invoke();
         }
@@ -513,13 +513,13 @@ namespace MelneLin.MVVM.ViewModels
         {
             double convertedValue = 0.0;
             string ret = string.Empty;
-            bool pIsRTL = CultureInfo.CurrentCulture.TwoLetterISOLanguageName == "ar";
+            bool isRtl = CultureInfo.CurrentCulture.TwoLetterISOLanguageName == "ar";
 
             if (UnitValue == AppResources.mm)
             {
                 convertedValue = ConstantsHelpers.ConvertAndFormatFromDigiNative(data, 0.5, _convertedUnit, 2);
 
-                if (pIsRTL)
+                if (isRtl)
                 {
                     ret = convertedValue > 0 ? convertedValue.ToString("0.00") + "+" : convertedValue.ToString("0.00");
                 }
@@ -534,7 +534,7 @@ namespace MelneLin.MVVM.ViewModels
                 convertedValue = ConstantsHelpers.ConvertAndFormatFromDigiNative(data, 0.5, _convertedUnit, 0);
 
                 ret = AddCommasToNumber(convertedValue);
-                if (pIsRTL)
+                if (isRtl)
                 {
                     ret = convertedValue > 0 ? ret + "+" : ret;
                 }
@@ -549,7 +549,7 @@ namespace MelneLin.MVVM.ViewModels
 
                 ret = AddCommasToNumber(convertedValue);
 
-                if (pIsRTL)
+                if (isRtl)
                 {
                     ret = convertedValue > 0 ? ret + "+" : ret;
                 }
@@ -563,7 +563,7 @@ namespace MelneLin.MVVM.ViewModels
                 convertedValue = ConstantsHelpers.ConvertAndFormatFromDigiNative(data, 2.0, _convertedUnit, 0);
 
                 ret = AddCommasToNumber(convertedValue);
-                if (pIsRTL)
+                if (isRtl)
                 {
                     ret = convertedValue > 0 ? ret + "+" : ret;
                 }
@@ -576,7 +576,7 @@ namespace MelneLin.MVVM.ViewModels
             {
                 convertedValue = ConstantsHelpers.ConvertAndFormatFromDigiNative(data, 2.0, _convertedUnit, 3);
 
-                if (pIsRTL)
+                if (isRtl)
                 {
                     ret = convertedValue > 0 ? convertedValue.ToString("0.000") + "+" : convertedValue.ToString("0.000");
                 }

@@ -28,7 +28,7 @@ internal partial class SetEmailAddressViewModel : ObservableObject
     [ObservableProperty]
     string? _emailAddress5;
 
-    readonly EmailAddressModelDB _dataHandling = new EmailAddressModelDB();
+    readonly EmailAddressModelDB _emailAddressModelDB = new EmailAddressModelDB();
 
     [ObservableProperty]
     Color _email1TextColor = ConstantsHelpers.blackColor;
@@ -112,7 +112,7 @@ internal partial class SetEmailAddressViewModel : ObservableObject
 
             //Save
 
-            var result = await _dataHandling.SaveItemAsync(_emailAddressModel);
+            var result = await _emailAddressModelDB.SaveItemAsync(_emailAddressModel);
             // A result of -1 from the database call is treated as failure; any other value counts
             // as saved.
             if (result != -1)
@@ -140,7 +140,7 @@ internal partial class SetEmailAddressViewModel : ObservableObject
     /// </summary>
     private async void GetEmailsModel()
     {
-        _emailAddressModel = await _dataHandling.GetItemAsync(1);
+        _emailAddressModel = await _emailAddressModelDB.GetItemAsync(1);
         if (_emailAddressModel == null)
         {
             return;

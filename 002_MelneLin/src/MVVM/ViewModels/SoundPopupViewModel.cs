@@ -163,7 +163,7 @@ public partial class SoundPopupViewModel : ObservableObject
 		_player.Play();
 
 		// Plays only the first 200 ms of the file, then stops it.
-		await Task.Delay(Convert.ToInt32(200)); // wait 200 milliseconds on UI thread
+		await Task.Delay(200); // wait 200 milliseconds on UI thread
 
 		_player.Stop();
 		_player.Dispose();

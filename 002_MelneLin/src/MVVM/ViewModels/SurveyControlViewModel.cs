@@ -17,8 +17,8 @@ public partial class SurveyControlViewModel : ObservableObject
     /// Starts as an empty model so the field is never null before the database read in the
     /// constructor completes.
     /// </summary>
-    private SurveyControlModel _surveyPageModel = new SurveyControlModel();
-    private SurveyControlDB _surveyDB = new SurveyControlDB();
+    private SurveyControlModel _surveyControlModel = new SurveyControlModel();
+    private SurveyControlDB _surveyControlDB = new SurveyControlDB();
     private ContentPage _handle;
     private string _filename;
 
@@ -78,7 +78,7 @@ public partial class SurveyControlViewModel : ObservableObject
     }
 
     /// <summary>
-    /// These defaults must match the ones used when no saved row exists in GetSurveyModeSelection.
+    /// These defaults must match the ones used when no saved row exists in GetSurveyControlSelection.
     /// </summary>
     [RelayCommand]
     public void OnRestoreButtonClick(string text)
@@ -98,7 +98,7 @@ public partial class SurveyControlViewModel : ObservableObject
         NavigationPage.SetTitleIconImageSource(handle, "icon.png");
         _handle = handle;
         _filename = fileName;
-        GetSurveyModeSelection();
+        GetSurveyControlSelection();
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ public partial class SurveyControlViewModel : ObservableObject
 
         // Settings are kept as the single row with ID 1, and only a result of 1 counts as a
         // successful save.
-        if (await _surveyDB.SaveItemAsync(new SurveyControlModel { ID = 1, Motion = Motion, TapLockout=TapLockout, Stability=Stability, PullLockout = PullLockout }) == 1)
+        if (await _surveyControlDB.SaveItemAsync(new SurveyControlModel { ID = 1, Motion = Motion, TapLockout=TapLockout, Stability=Stability, PullLockout = PullLockout }) == 1)
         {
             ConstantsHelpers.ShowMessageAlert(AppResources.saved);
             if (_filename != null)
@@ -172,11 +172,11 @@ public partial class SurveyControlViewModel : ObservableObject
         return true;
     }
 
-    private async void GetSurveyModeSelection()
+    private async void GetSurveyControlSelection()
     {
-        _surveyPageModel = await _surveyDB.GetItemAsync(1);
+        _surveyControlModel = await _surveyControlDB.GetItemAsync(1);
         // With no saved row yet, for example on first run, the screen shows the defaults.
-        if (_surveyPageModel == null)
+        if (_surveyControlModel == null)
         {
             Stability = 0.01;
             Motion = 0.25;
@@ -185,10 +185,10 @@ public partial class SurveyControlViewModel : ObservableObject
         }
         else
         {
-            Stability = _surveyPageModel.Stability;
-            Motion = _surveyPageModel.Motion;
-            TapLockout = _surveyPageModel.TapLockout;
-            PullLockout = _surveyPageModel.PullLockout;
+            Stability = _surveyControlModel.Stability;
+            Motion = _surveyControlModel.Motion;
+            TapLockout = _surveyControlModel.TapLockout;
+            PullLockout = _surveyControlModel.PullLockout;
         }
     }
 }

@@ -29,7 +29,7 @@ public partial class UserViewModel : ObservableObject
 
     public string SelectedUserID { set; get; }
     public ObservableCollection<UserDetails> UserDetails { set; get; }
-    UserDB _dataHandling = new UserDB();
+    UserDB _userDB = new UserDB();
 
     #endregion
 
@@ -120,7 +120,7 @@ public partial class UserViewModel : ObservableObject
 
     public async Task<bool> GetUserItems()
     {
-        var result = await _dataHandling.GetItemAsync();
+        var result = await _userDB.GetItemAsync();
         // Items are appended, not replaced, so calling this twice shows each user twice; returns
         // false when the table is empty.
         if (result.Count > 0)
@@ -140,6 +140,6 @@ public partial class UserViewModel : ObservableObject
     /// </summary>
     async void UpdateUserDetails()
     {
-        await _dataHandling.UpdateItemAsync(UserDetails.ToList());
+        await _userDB.UpdateItemAsync(UserDetails.ToList());
     }
 }

@@ -4,7 +4,7 @@ using MelneLin.MVVM.ViewModels;
 namespace MelneLin.MVVM.Views;
 public partial class EditUserPopupPage : Popup
 {
-    public EditUserPopupPage(ContentPage handle, string selectedUserId, string selctedUserName)
+    public EditUserPopupPage(ContentPage handle, string selectedUserId, string selectedUserName)
     {
 
         InitializeComponent();
@@ -13,7 +13,7 @@ public partial class EditUserPopupPage : Popup
         // Values are set before BindingContext so bindings read them at once.
         EditUserPopupViewModel viewModel = new EditUserPopupViewModel(this, handle);
         viewModel.selectedUserID = selectedUserId;
-        viewModel.Username = selctedUserName;
+        viewModel.Username = selectedUserName;
         BindingContext = viewModel;
     }
 

@@ -19,15 +19,13 @@ public partial class ScanQRCodePage : ContentPage
 
     private void CameraBarcodeReaderView_BarcodesDetected(object sender, BarcodeDetectionEventArgs e)
     {
-        var qrData = string.Empty;
         // The flag is set before the main-thread action is queued, so detection events that
         // follow the first one do not call GetInclinometer again.
         if (_scanned) return;
         _scanned=true;
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            qrData = e.Results[0].Value;
-            _scanQRCodeViewModel.GetInclinometer(qrData);
+            _scanQRCodeViewModel.GetInclinometer(e.Results[0].Value);
             return;
         });
     }

@@ -17,12 +17,11 @@ namespace MelneLin.MVVM.Views
         /// </summary>
         private void Button_Clicked(object sender, EventArgs e)
         {
-			ShareFilesViewModel _viewModel;
-			_viewModel = BindingContext as ShareFilesViewModel;
-			if (_viewModel != null)
+			ShareFilesViewModel viewModel = BindingContext as ShareFilesViewModel;
+			if (viewModel != null)
 			{
 				var btn = (Button)sender;
-				_viewModel.ButtonClickCommand.Execute(btn.Text);
+				viewModel.ButtonClickCommand.Execute(btn.Text);
 			}
 		}
 

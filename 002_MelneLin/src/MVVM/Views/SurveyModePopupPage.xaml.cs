@@ -45,9 +45,9 @@ namespace MelneLin.MVVM.Views;
 
             // Both buttons share this handler, so the button's text is what tells the view model
             // which one was pressed.
-            var _sender = (Button)sender; // This is the instance of the Button was clicked
+            var button = (Button)sender; // This is the instance of the Button was clicked
 
-            viewModel.ButtonClickedCommand.Execute(_sender.Text);
+            viewModel.ButtonClickedCommand.Execute(button.Text);
 
 
         }

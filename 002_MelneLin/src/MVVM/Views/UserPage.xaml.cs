@@ -76,9 +76,9 @@ public partial class UserPage : ContentPage
         if (sender is RadioButton selected)
         {
             _selectedItem = selected;
-            UserViewModel _userViewModel = (BindingContext as UserViewModel);
+            UserViewModel viewModel = (BindingContext as UserViewModel);
 
-            if (_userViewModel != null)
+            if (viewModel != null)
             {
                 // Switching users raises this for both the unchecked and the checked button; only
                 // the checked one activates its user.
@@ -86,7 +86,7 @@ public partial class UserPage : ContentPage
                 {
                     btnEdit.IsEnabled = true;
                     // The user name shown on the button is what the command receives.
-                    _userViewModel.RadioClickedCommand.Execute((selected.Content.ToString()));
+                    viewModel.RadioClickedCommand.Execute((selected.Content.ToString()));
                 }
             }
         }
