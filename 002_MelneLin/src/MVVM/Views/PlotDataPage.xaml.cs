@@ -11,10 +11,10 @@ public partial class PlotDataPage : ContentPage
     #endregion
 
     #region INITIALIZATION
-    public PlotDataPage(string filename,bool Correctedmode = false)
+    public PlotDataPage(string filename,bool correctedMode = false)
     {
         InitializeComponent();
-        _plotDataViewModel = new PlotDataViewModel(this, filename, Correctedmode);
+        _plotDataViewModel = new PlotDataViewModel(this, filename, correctedMode);
         BindingContext = _plotDataViewModel;
     }
     #endregion
